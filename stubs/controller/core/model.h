@@ -10,6 +10,8 @@
 #include <string>
 #include <vector>
 
+#include "rapid_lang.h"
+
 // Marks an entry point of a front end (built with -fvisibility=hidden).
 #define EXPORT extern "C" __attribute__((visibility("default")))
 
@@ -88,6 +90,8 @@ struct Module {
   std::string fileName;                             // host path it was loaded from / saved to
   bool readOnly = false;
   std::map<std::string, std::string> originals;     // ModPos: key (symbol or "row,col") -> original literal
+  std::shared_ptr<rapid::Module> parsed;            // cache of Parsed(); use Parsed(m), not this
+  std::string parsedText;
 };
 
 struct MechUnit { std::string name; int32_t type = MechNone; };
@@ -198,6 +202,14 @@ std::string GetRange(const std::string& text, const TextRange& r);
 // Replaces range r of m's text with s, bumps the change count, marks changed and raises
 // ChangeCount -Type module with the extents. *newExt gets the extent of the inserted text.
 void ReplaceRange(Module& m, const TextRange& r, const std::string& s, TextRange* newExt = nullptr);
+// The same with a ReplaceMode: 0 replace, 1 insert before r's start, 2 insert after r's end.
+void EditRange(Module& m, const TextRange& r, const std::string& s, int32_t replaceMode,
+               TextRange* newExt = nullptr);
+// Parse tree of the module's current text (cached until the text changes).
+const rapid::Module& Parsed(Module& m);
+// The modules of one task / of every task, for the engine's symbol queries (parsed, cached).
+rapid::Scope TaskScope(Task& t);
+rapid::Scope AllScope();
 
 // ---- events ----
 // url: from "RAPID" on ("RAPID" or "RAPID/<task>"); key: "PP"/"MotionPP" for PPPosition, "" else.
