@@ -129,7 +129,7 @@ internal abstract class Adapt
 			// Treats a null start pointer or a non-positive count as no data. A null start still
 			// yields an array of nCount null entries, but a negative nCount throws here and is
 			// passed to the exception helper.
-			if ((nCount > 0) && (symbolStart.ToInt32() != 0))
+			if ((nCount > 0) && (symbolStart != IntPtr.Zero))
 			{
 				IntPtr nextStart = symbolStart;
 
@@ -207,7 +207,7 @@ internal abstract class Adapt
 		{
 			// Unlike MarshalSymbols, an empty or null input gives a zero-length array. After a
 			// failure the helper is called and the result stays null.
-			if ((symbolArrayLenght > 0) && (symbolArrayPtr.ToInt32() != 0))
+			if ((symbolArrayLenght > 0) && (symbolArrayPtr != IntPtr.Zero))
 			{
 				symbolInfos = new RobSymbolDynamic[symbolArrayLenght];
 

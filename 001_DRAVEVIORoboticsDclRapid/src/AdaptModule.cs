@@ -467,7 +467,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 // The string is freed in finally, so native memory is released even if marshaling
                 // it throws.
-                if(handle.ToInt32() !=0)
+                if(handle != IntPtr.Zero)
                 {
                     Adapt.FreeString(handle);
                 }
@@ -515,7 +515,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             }
             finally
             {
-                if(handle.ToInt32() !=0)
+                if(handle != IntPtr.Zero)
                 {
                     Adapt.FreeString(handle);
                 }
@@ -891,7 +891,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // A count of zero returns an empty collection and nothing is freed.
                     if(cnt == 0)
                         return ;
-                    if ( cnt > 0 && refObjects.ToInt32() != 0)
+                    if ( cnt > 0 && refObjects != IntPtr.Zero)
                     {
                         try
                         {
@@ -971,7 +971,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     IntPtr element = refObjects;
                     // The free below happens only when there is a non-null array with at least one
                     // item. Zero items leaves an empty collection.
-                    if(Adapt.Succeeded(hRes) && cnt > 0 && refObjects.ToInt32() != 0)
+                    if(Adapt.Succeeded(hRes) && cnt > 0 && refObjects != IntPtr.Zero)
                     {
                         try
                         {
@@ -1199,7 +1199,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // On success the result is a default TextPos, replaced only if a position
                     // struct came back. A null result means failure.
                     declarationPos=new TextPos();
-                    if(handle.ToInt32() !=0)
+                    if(handle != IntPtr.Zero)
                     {
                         try
                         {
@@ -1276,7 +1276,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // lets callers tell an empty result apart from a failure, which leaves range
                     // null.
                     range= TextPos.Empty;
-                    if(handle.ToInt32() !=0)
+                    if(handle != IntPtr.Zero)
                     {
                         try
                         {
@@ -1455,7 +1455,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // The start pointer is saved for the free in finally, because refArg advances
                     // by sz on every element.
                     IntPtr element = refArg;
-                    if(cnt > 0 && refArg.ToInt32() != 0)
+                    if(cnt > 0 && refArg != IntPtr.Zero)
                     {
                         try
                         {
@@ -1539,7 +1539,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
                     // Both positions are copied only when both pointers are set. Otherwise the
                     // outputs stay as default TextPos values.
-                    if(refDeclPos.ToInt32() !=0 && refValPos.ToInt32() !=0)
+                    if(refDeclPos != IntPtr.Zero && refValPos != IntPtr.Zero)
                     {
                         PositionObject declPosObj= (PositionObject)
                             Marshal.PtrToStructure(refDeclPos, 
@@ -1658,7 +1658,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // The array is first sized to cnt. This means zero results give an empty
                     // array, and a non-null array gets replaced by the marshaled copy.
                     collection = new SymbolInfo[cnt];
-                    if(cnt > 0 && refSymbol.ToInt32() != 0)
+                    if(cnt > 0 && refSymbol != IntPtr.Zero)
                     {
                         collection = 
                             Adapt.MarshalSymbols(refSymbol, cnt, sz);
@@ -1708,7 +1708,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // Zero results give an empty array rather than null. Null is left only for
                     // failures.
                     collection = new SymbolInfo[cnt];
-                    if(cnt > 0 && refSymbol.ToInt32() != 0)
+                    if(cnt > 0 && refSymbol != IntPtr.Zero)
                     {
                         collection = 
                             Adapt.MarshalSymbols(refSymbol, cnt, sz);
@@ -1752,7 +1752,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 hRes = AdaptModuleGetSymbolProperties( moduleClient, symbolUrl, out refProps);
                 if(Adapt.Succeeded(hRes))
                 {
-                    if( refProps.ToInt32() != 0)
+                    if( refProps != IntPtr.Zero)
                     {
                         symData = Adapt.MarshalSymbolProperties(refProps);
                         // Properties are freed only after MarshalSymbolProperties has copied them.
@@ -1807,7 +1807,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     // Zero matches give an empty array, while a failure leaves collection null.
                     collection = new SymbolInfo[cnt];
-                    if(cnt > 0 && refSymbol.ToInt32() !=0)
+                    if(cnt > 0 && refSymbol != IntPtr.Zero)
                     {
                         collection =
                             Adapt.MarshalSymbols(refSymbol, cnt, sz);
@@ -1856,7 +1856,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     // Zero matches give an empty array, while a failure leaves collection null.
                     collection = new SymbolInfo[cnt];
-                    if(cnt > 0 && refSymbol.ToInt32() !=0)
+                    if(cnt > 0 && refSymbol != IntPtr.Zero)
                     {
                         collection =
                             Adapt.MarshalSymbols(refSymbol, cnt, sz);
@@ -1901,7 +1901,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     // Zero matches give an empty array, while a failure leaves collection null.
                     collection = new SymbolInfo[cnt];
-                    if(cnt > 0 && refSymbol.ToInt32() !=0)
+                    if(cnt > 0 && refSymbol != IntPtr.Zero)
                     {
                         collection =
                             Adapt.MarshalSymbols(refSymbol, cnt, sz);
@@ -1950,7 +1950,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     // Zero matches give an empty array, while a failure leaves collection null.
                     collection = new SymbolInfo[cnt];
-                    if(cnt > 0 && refSymbol.ToInt32() !=0)
+                    if(cnt > 0 && refSymbol != IntPtr.Zero)
                     {
                         collection =
                             Adapt.MarshalSymbols(refSymbol, cnt, sz);
@@ -2011,7 +2011,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         new TextCollection();
                     // The start pointer is kept because refInstr is used as the walking cursor.
                     IntPtr element = refInstr;
-                    if(cnt > 0 && refInstr.ToInt32() !=0)
+                    if(cnt > 0 && refInstr != IntPtr.Zero)
                     {
                         // Capacity is raised once up front so the Add calls below do not grow the
                         // list repeatedly.
@@ -2022,7 +2022,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             // Each element of the returned block starts with a pointer to a UTF-16
                             // string. The element is read at its start, then the walk moves on by
                             // the native element size sz.
-                            IntPtr ptr = new IntPtr(Marshal.ReadInt32(refInstr));
+                            IntPtr ptr = Marshal.ReadIntPtr(refInstr);
                             string gen = Marshal.PtrToStringUni(ptr);
                             // Argument placeholders from the template are renamed from "<ARG>" to
                             // "<EXP>" before the text is handed to callers.
@@ -2137,7 +2137,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // On success with no arguments, callers get an empty array. Null is left only
                     // for failure.
                     collection = new RapidRulesArgument[0];
-                    if(cnt > 0 && refInstr.ToInt32() !=0)
+                    if(cnt > 0 && refInstr != IntPtr.Zero)
                     {
                         collection = 
                             new RapidRulesArgument[cnt]; 
@@ -2223,7 +2223,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         // Component is overwritten only when a component string comes back.
                         // Otherwise the caller's value is left unchanged, because the parameter is
                         // passed by ref.
-                        if(refComp.ToInt32() !=0)
+                        if(refComp != IntPtr.Zero)
                         {
                             // The component string is copied before its buffer is released.
                             Component = Marshal.PtrToStringUni(refComp);   
@@ -2456,7 +2456,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     textRange.EndRow, 
                     textRange.EndColumn, 
                     out refValue, ref ChangeCount);
-                if(hRes >= 0 && refValue.ToInt32() !=0)
+                if(hRes >= 0 && refValue != IntPtr.Zero)
                 {
                     // The original value is copied before the native string is released.
                     Value = Marshal.PtrToStringUni(refValue);

@@ -4,11 +4,7 @@ using System.Security;
 using System.Security.Permissions;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Cfg;
-using DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.EventLog;
-using DRAVEVIO.Robotics.Dcl.EventServer;
-using DRAVEVIO.Robotics.Dcl.ObjectBrowser;
-using DRAVEVIO.Robotics.Dcl.Program;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 
 
@@ -454,7 +450,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         res = AdaptRapidUnpackExecutionEvent(rapidClient, data, ref stringPtr, ref ret, ref info);
         // The task name is read only after success and when a pointer came back; otherwise task
         // stays empty. The native string is freed after it is copied.
-        if (Adapt.Succeeded(res) && stringPtr.ToInt32() != 0)
+        if (Adapt.Succeeded(res) && stringPtr != IntPtr.Zero)
         {
           task = Marshal.PtrToStringUni(stringPtr);
           Adapt.FreeString(stringPtr);
@@ -526,7 +522,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     }
 
     [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.UnmanagedCode)]
-    internal static void GetTaskPanelItems(int rapidClient, out TaskPanelItem[] items, out bool bUserChangeAllowed)
+    internal static void GetTaskPanelItems(int rapidClient, out Rapid.TaskPanelItem[] items, out bool bUserChangeAllowed)
     {
       uint res = 0;
       int size = 0;
@@ -540,7 +536,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       {
         // items is set to an empty array before the call, so a successful call that returns no
         // items yields an empty array rather than null.
-        items = new TaskPanelItem[0];
+        items = new Rapid.TaskPanelItem[0];
 
         IntPtr dataPtr = new IntPtr();
 
@@ -554,14 +550,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
           // FreePanelItems must receive after the loop.
           IntPtr iterator = dataPtr;
           // Marshalling and freeing are done only when both an item count and a pointer came back.
-          if (number > 0 && dataPtr.ToInt32() != 0)
+          if (number > 0 && dataPtr != IntPtr.Zero)
           {
-            items = new TaskPanelItem[number];
+            items = new Rapid.TaskPanelItem[number];
             for (int p = 0; p < number; p++)
             {
               // copy one item from dataPtr
               RobTaskPanelItem item = (RobTaskPanelItem)Marshal.PtrToStructure(iterator, typeof(RobTaskPanelItem));
-              TaskPanelItem extItem = new TaskPanelItem();
+              Rapid.TaskPanelItem extItem = new Rapid.TaskPanelItem();
               // The name is copied into a managed string here, because the native buffer becomes
               // invalid after FreePanelItems.
               extItem.Name = Marshal.PtrToStringUni(item.namePtr);
@@ -822,7 +818,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         symData = new SymbolData();
         IntPtr symbolData;
         res = AdaptRapidGetSymbolProperties(rapidClient, symbolUrl, out symbolData);
-        if (Adapt.Succeeded(res) && symbolData.ToInt32() != 0)
+        if (Adapt.Succeeded(res) && symbolData != IntPtr.Zero)
         {
           // The properties are copied into managed objects before the native block is freed on the
           // next line.
@@ -852,7 +848,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         symData = new RobSymbolDynamic();
         IntPtr symbolData;
         res = AdaptRapidGetRobSymbolDynamic(rapidClient, symbolUrl, out symbolData);
-        if (Adapt.Succeeded(res) && symbolData.ToInt32() != 0)
+        if (Adapt.Succeeded(res) && symbolData != IntPtr.Zero)
         {
           symData = Adapt.MarshalRobSymbolDynamic(symbolData);
           // One symbol is released, matching the single item this call returns.
@@ -930,7 +926,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
           // On success the array has count entries. It is replaced by the marshalled symbols only
           // when there is data to read.
           collection = new SymbolInfo[count];
-          if (count > 0 && symbolArrayPtr.ToInt32() != 0)
+          if (count > 0 && symbolArrayPtr != IntPtr.Zero)
           {
             // the array of symbols returned is allocated on the C++ side
             // the memory must be released by calling AdaptRapidFreeSymbolObjects function
@@ -975,7 +971,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
           // On success with no matches, an empty array is returned; symbols stays null only when
           // the call did not succeed.
           symbols = new RobSymbolDynamic[0];
-          if (count > 0 && symbolArrayPtr.ToInt32() != 0)
+          if (count > 0 && symbolArrayPtr != IntPtr.Zero)
           {
             // the array of symbols returned is allocated on the C++ side
             // the memory must be released by calling AdaptRapidFreeRobSymbolDynamic function
@@ -1016,7 +1012,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
           // Same result rules as the dynamic search: an empty array on success without items.
           symbols = new RobSymbolDynamic[0];
-          if (count > 0 && symbolArrayPtr.ToInt32() != 0)
+          if (count > 0 && symbolArrayPtr != IntPtr.Zero)
           {
             symbols = Adapt.MarshalRobSymbolDynamic(symbolArrayPtr, count, size);
             // The free count must match the count used to marshal the array.
@@ -1064,7 +1060,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
           // the array of items returned is allocated on the C++ side
           // the memory must be released by calling AdaptFreePositionExArray function
           IntPtr itStart = modpos;
-          if (count > 0 && modpos.ToInt32() != 0)
+          if (count > 0 && modpos != IntPtr.Zero)
           {
             for (int p = 0; p < count; p++)
             {
@@ -1117,7 +1113,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         res = AdaptRapidModifyAllPositions(rapidClient, modPosExtAxis, ref pString);
         // The native side fills the task name only on failure, so it is read and released only in
         // that case. The string is copied before it is freed.
-        if (Adapt.IsError(res) && pString.ToInt32() != 0)
+        if (Adapt.IsError(res) && pString != IntPtr.Zero)
         {
           errorTaskName = Marshal.PtrToStringUni(pString);
           Adapt.FreeString(pString);

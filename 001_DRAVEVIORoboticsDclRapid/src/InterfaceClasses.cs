@@ -79,9 +79,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-              // Last is true only when the element is the only one in the list, index 1 with list
-              // length 1; a last element at a higher index reports false.
-              return (_index == 1 && _smtListLenght == 1 ? true : false);
+              // Index counts from 1, so Last holds for index equal to the list length.
+              return (_index == _smtListLenght ? true : false);
             }
         }
 

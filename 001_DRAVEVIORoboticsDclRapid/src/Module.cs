@@ -1266,7 +1266,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // Setting the URL points the shared browser at this module before reading its
                     // children.
                     this.ObjectBrowser.Url = this._moduleInfo.Url;
-                    this.ObjectBrowser.GetChildren(out childrenInfo);
+                    this.ObjectBrowser.GetChildren(ref childrenInfo);
                     infoArray = new RoutineInfo[childrenInfo.Count];
                     for (int i = 0; i < childrenInfo.Count; i++)
                     {

@@ -461,6 +461,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         {
                             if (_executionCycleHandler == null)
                             {
+                                if (_subRapidClient < 0)
+                                {
+                                    RapidDomainUrl = Url + "/RAPID";
+                                    AdaptRapid.Connect(RapidDomainUrl, out _subRapidClient, ClientID);
+                                }
                                 // The cycle is read from the controller before the subscription
                                 // exists. While the subscription is live, the getter returns the
                                 // cache without asking the controller.
@@ -468,7 +473,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                 // This subscription, unlike the others, uses a 500 value, the
                                 // CHANGING filter and low priority. Its messages are unpacked
                                 // through the shared subscription client.
-                                _executionCycleSubscription = new DataSubscription(RapidDomainUrl, "Cycle", string.Empty, true, OnExecutionCycleChanged, 500, EventFilter.CHANGING, EventPriority.LOW);
+                                _executionCycleSubscription = new DataSubscription(RapidDomainUrl, "Cycle", string.Empty, true, OnExecutionCycleChanged, 500, EventFilter.CHANGING, EventPriority.Low);
                                 _eventServer.Subscribe(ref _executionCycleSubscription);
                                 _executionCycleHandler = new StaticDelegate<ExecutionCycleEventHandler>();
                             }
@@ -539,9 +544,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // -2 is outside the enum values and serves as a placeholder until the message is
                 // unpacked.
                 ExecutionCycle cycle = (ExecutionCycle)(-2);
-                // Unpacking needs the shared subscription client. That client is opened only by
-                // the execution, status or state event adders, not by this event's adder. Without
-                // it, cycle messages update neither the cache nor the subscribers.
+                // Unpacking needs the shared subscription client, opened by the adder.
                 if (eventMsg.Data != string.Empty && _subRapidClient > 0)
                 {
                     AdaptRapid.UnpackExecutionCycleEvent(_subRapidClient, eventMsg.Data, out cycle);

@@ -2,7 +2,6 @@ using System;
 using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.Dcl; 
 using DRAVEVIO.Robotics.Dcl.Rapid; 
-using DRAVEVIO.Robotics.Controllers.EventLogDomain;
 
 namespace DRAVEVIO.Robotics.Dcl.Rapid
 {

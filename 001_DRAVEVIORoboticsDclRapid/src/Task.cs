@@ -2547,7 +2547,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                     }
                                     else
                                     {
-                                        prevExt = null;
+                                        newExt = null;
                                     }
                                 }
                                 else

@@ -20,12 +20,12 @@ public class TaskInfo : RapidObjectInfoBase, IComparable
 	}
 
 	/// <summary>
-	/// Copies controller ID, domain path, name and object type, but not Type, which starts again at
-	/// its default, TaskType.Normal.
+	/// Copies controller ID, domain path, name, object type and Type.
 	/// </summary>
 	public TaskInfo(TaskInfo taskInfo) :
 		base(taskInfo.ControllerID, taskInfo.DomainPath, taskInfo.Name, taskInfo.ObjectType)
 	{
+		_taskType = taskInfo._taskType;
 	}
 
 	public TaskType Type { get { return _taskType; } set { _taskType = value; } }
