@@ -239,6 +239,17 @@ uint32_t Unsubscribe(int32_t client, int32_t subscription);
 uint32_t WaitEvent(int32_t client, int32_t timeoutMs, int32_t* subscription, std::string* data,
                    int32_t* status, uint32_t* tick);
 
+// ---- ModPos ----
+// The modifiable positions of module m: the robtarget arguments (a literal or a data reference) of
+// the motion instructions, in text order; only those inside *within when given.
+std::vector<TextRange> ModPossible(Module& m, const TextRange* within);
+// Writes task t's current robtarget into the position at r of module m: a robtarget literal, a
+// reference to robtarget data (its value is changed, in whichever module of t declares it) or a
+// robtarget data declaration. extAxis 1 (OnlyIfActive) keeps the old values of inactive external
+// axes. The first original value is kept in the changed module's `originals` under the data name
+// (or "row,col" of a literal). RET_PROG_RUNNING while t runs, RET_NOT_FOUND when r holds no robtarget.
+uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis, std::string* err);
+
 // ---- execution ----
 // The task's program pointer to the first statement of its entry routine (RET_NOT_FOUND /
 // RET_ILLEGAL_ENTRY_POINT / RET_PROG_NOT_LOADED otherwise); raises PPPosition.
