@@ -176,6 +176,13 @@ std::string relativeUrl(const std::string& url);    // part from the first segme
 bool lookup(const Scope& scope, const std::string& url, Symbol& out);
 bool recordComponents(const Scope& scope, const std::string& typeUrl, std::vector<Symbol>& out);  // false: no record
 bool routineParameters(const Scope& scope, const std::string& routineUrl, std::vector<Symbol>& out); // false: no routine
+// Parameters of a routine called by name: built-in instruction/function, else a routine of m, else one of
+// the scope (first hit). false: unknown routine.
+bool routineSignature(const Scope* scope, const Module* m, const std::string& name, InstrInfo& out);
+// Arguments of a procedure call node matched to the callee's parameters (argNo/altNo 0 when unmatched);
+// range of each argument: required = its expression, optional = from '\' to the end of its value.
+struct ArgInfo { int argNo = 0, altNo = 0; Range range; std::string name; bool required = true; };
+std::vector<ArgInfo> callArguments(const Scope* scope, const Module& m, const Node* call);
 // Data type of an identifier visible from module m (scope for user records): "" if unknown.
 std::string symbolDataType(const Scope& scope, const ScopeModule& m, const Node* routine, const std::string& name);
 
