@@ -1,0 +1,58 @@
+using System;
+using System.Threading;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+
+namespace RapidExample
+{
+    /// <summary>
+    /// Connects to the controller (the stand-in beside the program), lists its tasks and task panel,
+    /// follows the execution events while it starts and stops the program, and disconnects.
+    /// </summary>
+    internal static class Program
+    {
+        private static int Main()
+        {
+            using (Rapid rapid = new Rapid())
+            {
+                ListTasks(rapid);
+                RunAndStop(rapid);
+            }
+            return 0;
+        }
+
+        private static void ListTasks(Rapid rapid)
+        {
+            Console.WriteLine("Execution: {0}, cycle: {1}", rapid.Execution, rapid.ExecutionCycle);
+            foreach (TaskInfo info in rapid.Tasks)
+                Console.WriteLine("Task {0} ({1})", info.Name, info.Type);
+            foreach (Rapid.TaskPanelItem item in rapid.GetTaskPanel())
+                Console.WriteLine("Panel {0}: {1}, motion {2}", item.Name, item.State, item.Motion);
+        }
+
+        private static void RunAndStop(Rapid rapid)
+        {
+            Rapid.ExecutionChangeHandler onChange = (s, e) =>
+                Console.WriteLine("Event: {0} {1} in {2}", e.ExecutionEvent, e.ExecutionEventInfo, e.TaskName);
+            Rapid.ExecutionStatusChangeHandler onStatus = (s, e) => Console.WriteLine("Event: status {0}", e.Status);
+            rapid.ExecutionChange += onChange;
+            rapid.ExecutionStatusChange += onStatus;
+
+            rapid.Start(RegainMode.Continue, StartCheck.None, RobUseTSPState.RobUseTSPState_NormalTasks,
+                        ExecutionMode.Continous);
+            PrintTaskStates(rapid);
+            rapid.Stop(StopMode.Instruction);
+            PrintTaskStates(rapid);
+            Thread.Sleep(500);   // the events arrive on the event server's thread
+
+            rapid.ExecutionChange -= onChange;
+            rapid.ExecutionStatusChange -= onStatus;
+        }
+
+        private static void PrintTaskStates(Rapid rapid)
+        {
+            Console.WriteLine("Execution: {0}", rapid.Execution);
+            foreach (TaskInfo info in rapid.Tasks)
+                Console.WriteLine("  {0}: {1}", info.Name, Rapid.GetTaskReference(info.Name).ExecutionState);
+        }
+    }
+}
