@@ -104,11 +104,10 @@ namespace TalviNex.Script
         /// <param name="assemblyName"></param>
         public void AddReferencedAssembly( string assemblyName )
         {
-            // Names are stored lowercased, so names differing only in case are added once.
-            var asm = assemblyName.ToLower();
-            if ( !referencedAssemblies.Contains( asm ) )
+            // Names differing only in case are added once; the name keeps its case for the compiler.
+            if ( !referencedAssemblies.Contains( assemblyName, StringComparer.OrdinalIgnoreCase ) )
             {
-                referencedAssemblies.Add( asm );
+                referencedAssemblies.Add( assemblyName );
             }
         }
 
