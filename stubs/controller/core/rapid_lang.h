@@ -131,6 +131,8 @@ struct ParamInfo {
 struct InstrInfo { std::string name; bool function = false; std::string returnType; std::vector<ParamInfo> params; };
 const std::vector<InstrInfo>& builtinInstructions();          // procedures and functions
 const InstrInfo* builtinInstruction(const std::string& name); // case-insensitive; nullptr: none
+struct BuiltinData { std::string name, type; int symbolType = ST_Constant; std::string value; };
+const std::vector<BuiltinData>& builtinData();   // predefined data objects (tool0, wobj0, load0, v100.., z10.., fine)
 struct PickHead { std::string headline; int listNo = 0; };
 struct PickItem { std::string name, instruction; int parameter = 0, alternative = 0, keyword = 0; };
 const std::vector<PickHead>& pickListHeads();
@@ -183,6 +185,15 @@ bool routineSignature(const Scope* scope, const Module* m, const std::string& na
 // range of each argument: required = its expression, optional = from '\' to the end of its value.
 struct ArgInfo { int argNo = 0, altNo = 0; Range range; std::string name; bool required = true; };
 std::vector<ArgInfo> callArguments(const Scope* scope, const Module& m, const Node* call);
+// A data type by name: built-in, or a RECORD/ALIAS of the scope (aliases followed to their base).
+struct TypeDesc {
+    std::string name, url;            // resolved (base) type name and its url ("RAPID/num", "RAPID/T/M/rec")
+    int symbolType = ST_None;         // ST_Atomic / ST_Record / ST_Alias (of the name asked for)
+    bool record = false;
+    std::vector<std::pair<std::string, std::string>> comps;
+    std::string defaultValue;         // literal for templates
+};
+bool resolveType(const Scope* scope, const std::string& name, TypeDesc& out);   // false: unknown type
 // Data type of an identifier visible from module m (scope for user records): "" if unknown.
 std::string symbolDataType(const Scope& scope, const ScopeModule& m, const Node* routine, const std::string& name);
 

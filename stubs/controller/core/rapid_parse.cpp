@@ -597,6 +597,15 @@ Range listRange(const std::vector<Node*>& list) {
     return Range{list.front()->range.sr, list.front()->range.sc, list.back()->range.er, list.back()->range.ec};
 }
 
+// arguments of every call get the argNo/altNo of the parameter they match (built-ins and own routines)
+static void matchCalls(const Module& m, Node* n) {
+    if (n->type == OT_ProcCall) {
+        auto args = callArguments(nullptr, m, n);
+        for (size_t k = 0; k < args.size() && k < n->args.size(); k++) { n->args[k]->argNo = args[k].argNo; n->args[k]->altNo = args[k].altNo; }
+    }
+    for (auto& c : n->owned) matchCalls(m, c.get());
+}
+
 std::shared_ptr<Module> parseModule(const std::string& text) {
     auto m = std::make_shared<Module>();
     m->root.reset(new Node());
@@ -604,6 +613,7 @@ std::shared_ptr<Module> parseModule(const std::string& text) {
     std::string norm = text.find('\r') == std::string::npos ? text : normalizeNewlines(text);
     Parser p(norm, *m);
     p.module();
+    matchCalls(*m, m->root.get());
     return m;
 }
 
