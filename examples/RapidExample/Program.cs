@@ -16,6 +16,7 @@ namespace RapidExample
             {
                 ListTasks(rapid);
                 RunAndStop(rapid);
+                LoadAndStep(rapid);
             }
             return 0;
         }
@@ -53,6 +54,29 @@ namespace RapidExample
             Console.WriteLine("Execution: {0}", rapid.Execution);
             foreach (TaskInfo info in rapid.Tasks)
                 Console.WriteLine("  {0}: {1}", info.Name, Rapid.GetTaskReference(info.Name).ExecutionState);
+        }
+
+        // Loads the module that ships with the example (copied to ctrl:Conveyor.mod), lists the task's
+        // modules, puts the program pointer on the new routine and steps once.
+        private static void LoadAndStep(Rapid rapid)
+        {
+            Task task = Rapid.GetTaskReference("T_ROB1");
+            Console.WriteLine("Load Conveyor.mod: {0}", task.LoadModule("Conveyor.mod", LoadMode.Add));
+            foreach (ModuleInfo module in task.Modules)
+                Console.WriteLine("Module {0} ({1})", module.Name, module.Type);
+            task.SetPCPToRoutine(new RoutineInfo("FeedPart", new ModuleInfo("Conveyor", task.Info)));
+            PrintPointer(task);
+            rapid.Start(RegainMode.Continue, StartCheck.None, RobUseTSPState.RobUseTSPState_NormalTasks,
+                        ExecutionMode.StepOver);
+            PrintPointer(task);
+            task.DeleteModule("Conveyor");
+        }
+
+        private static void PrintPointer(Task task)
+        {
+            ProgramPointer pp = task.ProgramPointer;
+            Console.WriteLine("PP: {0}/{1} at row {2}, column {3}", pp.Module.Name, pp.Routine.Name,
+                              pp.Position.StartRow, pp.Position.StartColumn);
         }
     }
 }
