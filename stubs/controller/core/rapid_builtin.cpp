@@ -97,10 +97,10 @@ const InstrInfo* builtinInstruction(const std::string& name) {
 // predefined data objects (installed with the system), used by search, lookup and argument rules
 const std::vector<BuiltinData>& builtinData() {
     static const std::vector<BuiltinData> list = {
-        {"v100", "speeddata", ST_Constant, "[100,500,5000,1000]"}, {"v500", "speeddata", ST_Constant, "[500,500,5000,1000]"},
-        {"v1000", "speeddata", ST_Constant, "[1000,500,5000,1000]"}, {"vmax", "speeddata", ST_Constant, "[5000,500,5000,1000]"},
-        {"fine", "zonedata", ST_Constant, "[TRUE,0,0,0,0,0,0]"}, {"z10", "zonedata", ST_Constant, "[FALSE,10,15,15,1.5,15,1.5]"},
-        {"z50", "zonedata", ST_Constant, "[FALSE,50,75,75,7.5,75,7.5]"},
+        {"v1000", "speeddata", ST_Constant, "[1000,500,5000,1000]"}, {"v100", "speeddata", ST_Constant, "[100,500,5000,1000]"},
+        {"v500", "speeddata", ST_Constant, "[500,500,5000,1000]"}, {"vmax", "speeddata", ST_Constant, "[5000,500,5000,1000]"},
+        {"z50", "zonedata", ST_Constant, "[FALSE,50,75,75,7.5,75,7.5]"}, {"z10", "zonedata", ST_Constant, "[FALSE,10,15,15,1.5,15,1.5]"},
+        {"fine", "zonedata", ST_Constant, "[TRUE,0,0,0,0,0,0]"},
         {"tool0", "tooldata", ST_Persistent, "[TRUE,[[0,0,0],[1,0,0,0]],[0.001,[0,0,0.001],[1,0,0,0],0,0,0]]"},
         {"wobj0", "wobjdata", ST_Persistent, "[FALSE,TRUE,\"\",[[0,0,0],[1,0,0,0]],[[0,0,0],[1,0,0,0]]]"},
         {"load0", "loaddata", ST_Persistent, "[0.001,[0,0,0.001],[1,0,0,0],0,0,0]"},

@@ -46,9 +46,11 @@ std::vector<Tok> lex(const std::string& src) {
             t.k = T_STR;
             if (j < n && src[j] == '"') j++;
         } else if (c == '<' && j + 1 < n && std::isupper((unsigned char)src[j + 1])) {
+            // editor placeholders such as <SMT>, <EXP>, <ID>
+            static const std::set<std::string> ph = {"SMT", "EXP", "ARG", "ID", "DIM", "TDN", "DDN", "RDN", "PAR", "ALT", "CSE", "VAR"};
             size_t k = j + 1;
             while (k < n && std::isupper((unsigned char)src[k])) k++;
-            if (k < n && src[k] == '>') { j = k + 1; t.k = T_PH; }
+            if (k < n && src[k] == '>' && ph.count(src.substr(j + 1, k - j - 1))) { j = k + 1; t.k = T_PH; }
         }
         if (j == i) {
             static const char* two[] = {":=", "<>", "<=", ">="};
@@ -295,7 +297,7 @@ struct Parser {
             } else param(r, OT_ReqParam, ++argNo);
             if (op(",")) { i++; continue; }
             if (op("\\")) continue;
-            if (!op(")")) { err("',' or ')' expected"); while (!eof() && !op(")") && !ender()) i++; }
+            if (!op(")")) { err("',' or ')' expected"); while (!eof() && !op(")") && !ender()) i++; if (!op(")")) break; }
         }
         if (i > s) r->part[slot] = rg(s, i - 1);
         expectOp(")");
@@ -574,6 +576,7 @@ struct Parser {
             else if (u == "PROC" || u == "FUNC" || u == "TRAP") routine(root);
             else if (u == "RECORD") record(root);
             else if (u == "ALIAS") alias(root);
+            else if (cur().k == T_PH) { Node* ph = add(root, 1); finish(ph, i++); }
             else { err("declaration expected"); i++; while (!eof() && !(cur().k == T_ID && kTopLevel.count(cur().u))) i++; }
             if (i == s) i++;
         }
