@@ -15,7 +15,6 @@ namespace TalviNex.Script
         private Button retryButton = new Button();
         private Button ignoreButton = new Button();
         private Button abortButton = new Button();
-        private StringCollection output;
 
         public CompileOutputForm()
         {
@@ -55,13 +54,8 @@ namespace TalviNex.Script
         /// </summary>
         public StringCollection Output
         {
-            get
-            {
-                return ( output );
-            }
             set
             {
-                output = value;
                 var lines = new string[ value.Count ];
                 value.CopyTo( lines, 0 );
                 outputBox.Lines = lines;
@@ -73,10 +67,6 @@ namespace TalviNex.Script
         /// </summary>
         public bool CanIgnore
         {
-            get
-            {
-                return ( ignoreButton.Enabled );
-            }
             set
             {
                 ignoreButton.Enabled = value;
