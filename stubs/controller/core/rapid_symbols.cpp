@@ -262,6 +262,14 @@ bool lookup(const Scope& scope, const std::string& url, Symbol& out) {
     }
     if (d->type == OT_Record)
         for (auto* c : d->dataDecls) if (ieq(c->name, s[4])) { out = fromNode(&scope, *sm, c, base + "/" + c->name); return true; }
+    TypeDesc td;
+    if (d->isData() && resolveType(&scope, d->dataType, td))   // a component of a record data object
+        for (auto& c : td.comps) if (ieq(c.first, s[4])) {
+            out = fromNode(&scope, *sm, d, base + "/" + c.first);
+            out.name = c.first; out.symbolType = ST_RecordComp; out.dataType = c.second;
+            out.dataTypeUrl = typeUrlFrom(&scope, sm, c.second); out.dimension = 0; out.dims[0] = 0;
+            return true;
+        }
     return false;
 }
 
