@@ -7,6 +7,8 @@
 #include <dirent.h>
 #include <sys/stat.h>
 #include <algorithm>
+#include <cmath>
+#include <cstdio>
 #include <cstdlib>
 
 using namespace rc;
@@ -316,14 +318,126 @@ void RestoreModule(Module& m) {
   m.originals.clear();
 }
 
-// A tooldata / wobjdata of the task by name; the built-in tool0 and wobj0 always exist.
-bool HasData(Task& t, const std::string& name, const std::string& type, const std::string& builtin) {
+// ---- frames: pose = position + unit quaternion [q1 (w), q2, q3, q4] ----
+struct Pose { double p[3] = {0, 0, 0}; double q[4] = {1, 0, 0, 0}; };
+
+// The top-level components of an aggregate "[a,[b,c],d]"; false when s is none.
+bool Parts(const std::string& s, std::vector<std::string>& out) {
+  std::string t = Trim(s);
+  if (t.size() < 2 || t.front() != '[' || t.back() != ']') return false;
+  out.clear();
+  int depth = 0;
+  std::string cur;
+  for (size_t i = 1; i + 1 < t.size(); ++i) {
+    char c = t[i];
+    if (c == '[') ++depth;
+    if (c == ']') --depth;
+    if (depth == 0 && c == ',') {
+      out.push_back(Trim(cur));
+      cur.clear();
+    } else {
+      cur += c;
+    }
+  }
+  out.push_back(Trim(cur));
+  return depth == 0;
+}
+
+bool Numbers(const std::string& s, double* v, size_t n) {
+  std::vector<std::string> parts;
+  if (!Parts(s, parts) || parts.size() != n) return false;
+  for (size_t i = 0; i < n; ++i) {
+    char* end = nullptr;
+    v[i] = std::strtod(parts[i].c_str(), &end);
+    if (end == parts[i].c_str() || *end) return false;
+  }
+  return true;
+}
+
+// "[[x,y,z],[q1,q2,q3,q4]]" (a pose or the first two components of a robtarget).
+bool ToPose(const std::vector<std::string>& parts, size_t at, Pose& out) {
+  if (parts.size() < at + 2 || !Numbers(parts[at], out.p, 3) || !Numbers(parts[at + 1], out.q, 4)) return false;
+  double n = std::sqrt(out.q[0] * out.q[0] + out.q[1] * out.q[1] + out.q[2] * out.q[2] + out.q[3] * out.q[3]);
+  if (n == 0) return false;
+  for (double& x : out.q) x /= n;
+  return true;
+}
+
+bool FrameOf(const std::string& s, Pose& out) {
+  std::vector<std::string> parts;
+  return Parts(s, parts) && ToPose(parts, 0, out);
+}
+
+void Rotate(const double* q, const double* v, double* out) {
+  double t[3] = {2 * (q[2] * v[2] - q[3] * v[1]), 2 * (q[3] * v[0] - q[1] * v[2]), 2 * (q[1] * v[1] - q[2] * v[0])};
+  out[0] = v[0] + q[0] * t[0] + q[2] * t[2] - q[3] * t[1];
+  out[1] = v[1] + q[0] * t[1] + q[3] * t[0] - q[1] * t[2];
+  out[2] = v[2] + q[0] * t[2] + q[1] * t[1] - q[2] * t[0];
+}
+
+Pose Compose(const Pose& a, const Pose& b) {
+  Pose r;
+  Rotate(a.q, b.p, r.p);
+  for (int i = 0; i < 3; ++i) r.p[i] += a.p[i];
+  const double* x = a.q;
+  const double* y = b.q;
+  r.q[0] = x[0] * y[0] - x[1] * y[1] - x[2] * y[2] - x[3] * y[3];
+  r.q[1] = x[0] * y[1] + x[1] * y[0] + x[2] * y[3] - x[3] * y[2];
+  r.q[2] = x[0] * y[2] - x[1] * y[3] + x[2] * y[0] + x[3] * y[1];
+  r.q[3] = x[0] * y[3] + x[1] * y[2] - x[2] * y[1] + x[3] * y[0];
+  return r;
+}
+
+Pose Inverse(const Pose& a) {
+  Pose r;
+  r.q[0] = a.q[0];
+  for (int i = 1; i < 4; ++i) r.q[i] = -a.q[i];
+  double minus[3] = {-a.p[0], -a.p[1], -a.p[2]};
+  Rotate(r.q, minus, r.p);
+  return r;
+}
+
+std::string Num(double v) {
+  char buf[32];
+  std::snprintf(buf, sizeof buf, "%.6f", std::fabs(v) < 5e-7 ? 0.0 : v);
+  std::string s = buf;
+  s.erase(s.find_last_not_of('0') + 1);
+  if (s.back() == '.') s.pop_back();
+  return s;
+}
+
+// The value of a data of the task by name and type ("" for the built-in one and for none given);
+// false when the task declares no such data.
+bool DataValue(Task& t, const std::string& name, const std::string& type, const std::string& builtin,
+               std::string& value) {
+  value.clear();
   if (name.empty() || rapid::ieq(name, builtin)) return true;
   for (auto& m : t.modules) {
     const rapid::Node* d = rapid::findDecl(Parsed(*m), name);
-    if (d && d->isData() && rapid::ieq(d->dataType, type)) return true;
+    if (!d || !d->isData() || !rapid::ieq(d->dataType, type)) continue;
+    if (!d->part[4].absent()) value = GetRange(m->text, ToTR(d->part[4]));
+    return true;
   }
   return false;
+}
+
+// The task's robtarget (its tool0 in wobj0) as the TCP of tooldata tool in the frame of wobjdata
+// wobj: TCP = flange * tframe, result = (uframe * oframe)^-1 * TCP. Configuration and external axes
+// stay.
+bool RobTargetIn(const std::string& robTarget, const std::string& tool, const std::string& wobj,
+                 std::string& out) {
+  std::vector<std::string> rt, td, wd;
+  Pose flange, tframe, uframe, oframe;
+  if (!Parts(robTarget, rt) || !ToPose(rt, 0, flange)) return false;
+  if (!tool.empty() && (!Parts(tool, td) || td.size() < 2 || !FrameOf(td[1], tframe))) return false;
+  if (!wobj.empty() && (!Parts(wobj, wd) || wd.size() < 5 || !FrameOf(wd[3], uframe) || !FrameOf(wd[4], oframe)))
+    return false;
+  Pose r = Compose(Inverse(Compose(uframe, oframe)), Compose(flange, tframe));
+  out = "[[" + Num(r.p[0]) + "," + Num(r.p[1]) + "," + Num(r.p[2]) + "],[" + Num(r.q[0]) + "," + Num(r.q[1]) + "," +
+        Num(r.q[2]) + "," + Num(r.q[3]) + "]";
+  for (size_t i = 2; i < rt.size(); ++i) out += "," + rt[i];
+  out += "]";
+  return true;
 }
 
 bool Field(const std::string& data, const std::string& marker, std::string& out) {
@@ -682,10 +796,13 @@ EXPORT uint32_t GetRobTargetEx(int32_t client, const char16_t* tool, const char1
   TASK_OR_FAIL(t, client);
   if (!t->motion || t->robTarget.empty())
     return Fail(client, RET_MODULE_ERROR, "task " + t->name + " has no robot position");
-  std::string tl = Trim(ToUtf8(tool)), wo = Trim(ToUtf8(wobj));
-  if (!HasData(*t, tl, "tooldata", "tool0")) return Fail(client, RET_NOT_FOUND, "no tooldata " + tl);
-  if (!HasData(*t, wo, "wobjdata", "wobj0")) return Fail(client, RET_NOT_FOUND, "no wobjdata " + wo);
-  *value = StringOut(t->robTarget);
+  std::string tl = Trim(ToUtf8(tool)), wo = Trim(ToUtf8(wobj)), toolValue, wobjValue, out;
+  if (!DataValue(*t, tl, "tooldata", "tool0", toolValue)) return Fail(client, RET_NOT_FOUND, "no tooldata " + tl);
+  if (!DataValue(*t, wo, "wobjdata", "wobj0", wobjValue)) return Fail(client, RET_NOT_FOUND, "no wobjdata " + wo);
+  if (toolValue.empty() && wobjValue.empty()) out = t->robTarget;
+  else if (!RobTargetIn(t->robTarget, toolValue, wobjValue, out))
+    return Fail(client, RET_MODULE_ERROR, "no frame in tooldata " + tl + " or wobjdata " + wo);
+  *value = StringOut(out);
   return RET_OK;
 }
 

@@ -287,7 +287,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 Assert.Equal(BuildStatusType.OK, _rob2.LoadS4Program(s4));
                 Assert.Equal(new[] { "CellA", "CellB" }, _rob2.Modules.Select(m => m.Name).ToArray());
                 Assert.Equal("main", _rob2.ProgramPointer.Routine.Name);
-                Assert.True(WaitFor(() => { lock (changes) return changes.Count(c => c.Type == Task.ProgramChangeType.ProgramLoad) == 2; }));
+                _rob2.LoadProgram(WriteModule("CellC.mod", "MODULE CellC\nENDMODULE\n"), LoadMode.Add, false);
+                Assert.Equal(new[] { "CellA", "CellB", "CellC" }, _rob2.Modules.Select(m => m.Name).ToArray());
+                Assert.Equal("CellC", _rob2.ProgramName);
+                Assert.True(WaitFor(() => { lock (changes) return changes.Count(c => c.Type == Task.ProgramChangeType.ProgramLoad) == 3; }));
             }
             finally
             {
@@ -311,6 +314,17 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             _rob1.GetExternalAxisJointState(6, states);
             Assert.All(states, s => Assert.Equal(RobJointState.NoPosition, s));
 
+            // A 100 mm tool along the flange's z (which points down) on a table frame 100 mm along x.
+            _rob1.LoadModule(WriteModule("TFrames.mod", "MODULE TFrames\n  PERS tooldata tGrip:=[TRUE,[[0,0,100],[1,0,0,0]],[1,[0,0,1],[1,0,0,0],0,0,0]];\n" +
+                "  PERS wobjdata wTable:=[FALSE,TRUE,\"\",[[100,0,0],[1,0,0,0]],[[0,0,0],[1,0,0,0]]];\nENDMODULE\n"), LoadMode.Add);
+            try
+            {
+                Assert.StartsWith("[[400,0,500],[0,0,1,0],[0,0,0,0]", _rob1.GetRobTargetString("tGrip", "wTable"));
+            }
+            finally
+            {
+                _rob1.DeleteModule("TFrames");
+            }
             Assert.Equal(NotFound, Code(() => _rob1.GetRobTargetString("noTool", "wobj0")));
             Assert.IsType<InvalidOperationException>(Assert.Throws<GeneralException>(() => _back.GetRobTargetString()).InnerException);
             Assert.IsType<InvalidOperationException>(Assert.Throws<GeneralException>(() => _back.GetJointTargetString()).InnerException);
