@@ -950,8 +950,10 @@ EXPORT uint32_t LoadProgram(int32_t client, const char16_t* path, int32_t loadMo
   TASK_OR_FAIL(t, client);
   std::string p = ToUtf8(path), err;
   if (t->execState == ExStarted) return Running(client, *t);
+  std::vector<std::shared_ptr<Module>> before = t->modules;
   if (unloadExisting) RemoveProgramModules(*t);
   uint32_t r = LoadProgramPath(*t, p, loadMode == 1, &err);
+  if (IsError(r) && !unloadExisting && t->modules == before) return Fail(client, r, err);
   AfterProgramChange(*t);
   if (IsError(r)) return Fail(client, r, err);
   *buildStatus = t->buildStatus;

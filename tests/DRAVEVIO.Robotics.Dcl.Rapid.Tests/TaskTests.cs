@@ -206,7 +206,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 Assert.Equal(ModuleType.Program, info.Type);
                 Assert.Equal(ModuleType.System, Find(_rob1, "user").Type);
                 Assert.True(_rob1.ModuleExist(info));
-                Assert.Equal("ctrl:" + path, new Module(info).FileName);
+                using (Module module = new Module(info))
+                    Assert.Equal("ctrl:" + path, module.FileName);
 
                 _rob1.SaveModule(info, "TEMP", "TTool2.mod");
                 Assert.Contains("PROC Count()", File.ReadAllText(Path.Combine(_temp, "TTool2.mod")));
