@@ -70,7 +70,7 @@ struct Node {
     bool isData() const { return type == OT_ConstDecl || type == OT_VarDecl || type == OT_PersDecl; }
 };
 
-struct Diag { int row = 0, col = 0, code = 0; std::string msg; };
+struct Diag { int row = 0, col = 0, code = 0; std::string msg; };   // code 40001 syntax, 40002 unknown procedure, 40003 unknown data type
 
 struct Module {
     std::string name;
@@ -171,13 +171,16 @@ struct SearchQuery {                  // SearchPropertiesLimited + the extra inp
     bool caseSensitive = false;
 };
 enum SearchResult { SEARCH_OK = 0, SEARCH_NoBlock = 1, SEARCH_BadRegex = 2 };
+// Blocks: "RAPID" (tasks, built-ins; recursive: modules and their symbols), "RAPID/<task>", "RAPID/<task>/<module>",
+// "RAPID/<task>/<module>/<routine>" and "RAPID/<built-in routine>" (parameters, last first). Scope method adds what is
+// visible from the block (global symbols of the task's other modules, built-ins); Block method only the block.
 int search(const Scope& scope, const SearchQuery& q, std::vector<Symbol>& out);
 std::string relativeUrl(const std::string& url);    // part from the first segment "RAPID" on; "" if none
 // Looks up "RAPID/<type>", "RAPID/<task>", "RAPID/<task>/<module>", ".../<symbol>", ".../<routine>/<param|local>",
 // ".../<record>/<component>". false: not found.
 bool lookup(const Scope& scope, const std::string& url, Symbol& out);
 bool recordComponents(const Scope& scope, const std::string& typeUrl, std::vector<Symbol>& out);  // false: no record
-bool routineParameters(const Scope& scope, const std::string& routineUrl, std::vector<Symbol>& out); // false: no routine
+bool routineParameters(const Scope& scope, const std::string& routineUrl, std::vector<Symbol>& out); // false: no routine; last parameter first (callers reverse)
 // Parameters of a routine called by name: built-in instruction/function, else a routine of m, else one of
 // the scope (first hit). false: unknown routine.
 bool routineSignature(const Scope* scope, const Module* m, const std::string& name, InstrInfo& out);
