@@ -138,6 +138,44 @@ uint32_t Edit(int32_t client, rc::Task& t, rc::Module& m, int32_t mode, int32_t 
   return rc::RET_OK;
 }
 
+// ---- objects at a position ----
+struct Obj { rapid::Range range; int type = 0, expType = 0; std::string dataType; int index = 0, length = 0; };
+Obj FromNode(const rapid::Node* n) {
+  Obj o;
+  o.range = n->range; o.type = n->type; o.expType = n->expType; o.dataType = n->dataType;
+  rapid::ListPos lp = rapid::listOf(n);
+  if (lp.list) { o.index = lp.index; o.length = lp.length; }
+  return o;
+}
+// The parse tree keeps the routine name of a procedure call only as its part P1; it is an object
+// (ObjectNameReference) of its own, and the name and the arguments are the objects before and after
+// one another. Everything else is the engine's answer.
+bool ObjectAt(const rapid::Module& pm, rapid::Pos p, int dest, Obj& out) {
+  const rapid::Node* call = rapid::objectAt(pm, p);
+  while (call && call->type != rapid::OT_ProcCall) call = call->parent;
+  if (call && (dest == rapid::DEST_Inner || dest == rapid::DEST_Before || dest == rapid::DEST_After)) {
+    std::vector<Obj> items(1);
+    items[0].range = call->part[0];
+    items[0].type = rapid::OT_NameRef;
+    for (const rapid::Node* a : call->args) items.push_back(FromNode(a));
+    int k = -1;
+    for (size_t i = 0; i < items.size(); ++i)
+      if (!items[i].range.absent() && items[i].range.contains(p)) k = (int)i;
+    for (size_t i = 0; i < items.size(); ++i) { items[i].index = (int)i + 1; items[i].length = (int)items.size(); }
+    if (k == 0 && dest == rapid::DEST_Inner) { out = items[0]; return true; }
+    if (k >= 0 && dest != rapid::DEST_Inner) {
+      int j = k + (dest == rapid::DEST_Before ? -1 : 1);
+      if (j < 0 || j >= (int)items.size()) return false;
+      out = items[j];
+      return true;
+    }
+  }
+  const rapid::Node* n = rapid::objectAtDest(pm, p, dest);
+  if (!n) return false;
+  out = FromNode(n);
+  return true;
+}
+
 // ---- symbols ----
 SymbolObject ToSymbolObject(const rapid::Symbol& s) {
   return SymbolObject{rc::AllocString(s.url), rc::AllocString(s.name), s.symbolType};
@@ -557,15 +595,15 @@ EXPORT uint32_t GetRapidObject(int32_t client, int32_t row, int32_t col, int32_t
   Ctx x;
   if (uint32_t e = Resolve(client, x)) return e;
   const rapid::Module& pm = rc::Parsed(*x.m);
-  const rapid::Node* n = rapid::objectAtDest(pm, MakePos(row, col), objectDest);
-  if (!n) return rc::Fail(client, RET_NOT_FOUND, "No object at " + std::to_string(row) + "," + std::to_string(col));
-  *sl = n->range.sr; *sc = n->range.sc; *el = n->range.er; *ec = n->range.ec;
-  *type = n->type;
-  *expType = n->expType;
-  rapid::ListPos lp = rapid::listOf(n);
-  *index = lp.list ? lp.index : 0;
-  *smtListLength = lp.list ? lp.length : 0;
-  *dataType = rc::AllocString(n->dataType);
+  Obj o;
+  if (!ObjectAt(pm, MakePos(row, col), objectDest, o))
+    return rc::Fail(client, RET_NOT_FOUND, "No object at " + std::to_string(row) + "," + std::to_string(col));
+  *sl = o.range.sr; *sc = o.range.sc; *el = o.range.er; *ec = o.range.ec;
+  *type = o.type;
+  *expType = o.expType;
+  *index = o.index;
+  *smtListLength = o.length;
+  *dataType = rc::AllocString(o.dataType);
   return rc::RET_OK;
 }
 
