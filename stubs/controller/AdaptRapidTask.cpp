@@ -491,8 +491,6 @@ uint32_t PointerOut(int32_t client, Task& t, const Pointer& p, int32_t* sr, int3
   return RET_OK;
 }
 
-char16_t* StringOut(const std::string& s) { return AllocString(s); }
-
 // A task-level symbol search over the modules of the task; the block defaults to the task.
 uint32_t Search(int32_t client, SearchPropertiesLimited* p, const char16_t* blockUrl, const char16_t* dataType,
                 const char16_t* regExp, int32_t types, int32_t blockType, SymbolObject** syms, int32_t* count,
@@ -582,7 +580,7 @@ EXPORT uint32_t GetProgramName(int32_t client, char16_t** name) {
   *name = nullptr;
   RC_LOCK;
   TASK_OR_FAIL(t, client);
-  *name = StringOut(t->programName);
+  *name = AllocString(t->programName);
   return RET_OK;
 }
 
@@ -653,7 +651,7 @@ EXPORT uint32_t GetProductionEntryPoint(int32_t client, char16_t** name) {
   *name = nullptr;
   RC_LOCK;
   TASK_OR_FAIL(t, client);
-  *name = StringOut(t->productionEntryPoint);
+  *name = AllocString(t->productionEntryPoint);
   return RET_OK;
 }
 
@@ -661,7 +659,7 @@ EXPORT uint32_t GetEntryPoint(int32_t client, char16_t** name) {
   *name = nullptr;
   RC_LOCK;
   TASK_OR_FAIL(t, client);
-  *name = StringOut(t->entryPoint);
+  *name = AllocString(t->entryPoint);
   return RET_OK;
 }
 
@@ -802,7 +800,7 @@ EXPORT uint32_t GetRobTargetEx(int32_t client, const char16_t* tool, const char1
   if (toolValue.empty() && wobjValue.empty()) out = t->robTarget;
   else if (!RobTargetIn(t->robTarget, toolValue, wobjValue, out))
     return Fail(client, RET_MODULE_ERROR, "no frame in tooldata " + tl + " or wobjdata " + wo);
-  *value = StringOut(out);
+  *value = AllocString(out);
   return RET_OK;
 }
 
@@ -812,7 +810,7 @@ EXPORT uint32_t GetJointTarget(int32_t client, char16_t** value) {
   TASK_OR_FAIL(t, client);
   if (!t->motion || t->jointTarget.empty())
     return Fail(client, RET_MODULE_ERROR, "task " + t->name + " has no joint position");
-  *value = StringOut(t->jointTarget);
+  *value = AllocString(t->jointTarget);
   return RET_OK;
 }
 
@@ -919,7 +917,7 @@ EXPORT uint32_t GetModuleFileName(int32_t client, const char16_t* module, char16
   std::string name = ToUtf8(module);
   Module* m = t->FindModule(name);
   if (!m) return Fail(client, RET_NOT_FOUND, "module " + name + " not found in task " + t->name);
-  *fileName = StringOut(m->fileName);
+  *fileName = AllocString(m->fileName);
   return RET_OK;
 }
 
