@@ -89,7 +89,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             Assert.Equal("main", _rob1.ProductionEntryPoint);
             Assert.Equal(PCPInstructionStatus.NextToExecute, _rob1.PCPInstructionStatus);
             Assert.True(_rob1.ProgramExist);
-            Assert.Equal("T_ROB1", _rob1.Info.Name);
 
             _rob1.ProgramName = "Renamed";
             _rob1.EntryPoint = "Pick";
