@@ -69,7 +69,23 @@ namespace RapidExample
             rapid.Start(RegainMode.Continue, StartCheck.None, RobUseTSPState.RobUseTSPState_NormalTasks,
                         ExecutionMode.StepOver);
             PrintPointer(task);
+            ShowModule(task);
             task.DeleteModule("Conveyor");
+        }
+
+        // Opens the loaded module: its routines, one inserted line, its first lines and its variables.
+        private static void ShowModule(Task task)
+        {
+            using (Module module = new Module(new ModuleInfo("Conveyor", task.Info)))
+            {
+                foreach (RoutineInfo routine in module.Routines)
+                    Console.WriteLine("Routine {0} ({1})", routine.Name, routine.Type);
+                module.SetText(new TextPos(module.Info, 2, 1, 2, 1), "  VAR num nSpeed:=100;\n", ReplaceMode.InsertBefore);
+                Console.WriteLine(module.GetText(1, 3).TrimEnd());
+                foreach (SymbolInfo symbol in module.SearchSymbolBySymbolTypes(new TextPos(1, 1, -1, -1),
+                             SymbolType.Variable, SymbolSearchMethod.Block, module.Info.Url, false))
+                    Console.WriteLine("Symbol {0} ({1}): {2}", symbol.Name, symbol.Type, symbol.SymbolUrl);
+            }
         }
 
         private static void PrintPointer(Task task)

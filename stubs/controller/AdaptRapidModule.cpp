@@ -741,8 +741,7 @@ EXPORT uint32_t GetRoutineParameters(int32_t client, const char16_t* routineUrl,
   BuildScope(*x.m, h);
   std::vector<rapid::Symbol> v;
   if (!rapid::routineParameters(h.scope, url, v)) return rc::Fail(client, RET_NOT_FOUND, "No routine " + url);
-  std::vector<rapid::Symbol> rev(v.rbegin(), v.rend());
-  return ReturnSymbols(rev, syms, count);
+  return ReturnSymbols(v, syms, count);
 }
 
 EXPORT uint32_t GetRecordComponents(int32_t client, const char16_t* recordUrl, SymbolObject** syms, int32_t* count,

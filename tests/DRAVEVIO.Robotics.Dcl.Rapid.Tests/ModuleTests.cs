@@ -34,7 +34,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             "    FOR i FROM 1 TO 3 DO\n      TPWrite \"Step\";\n    ENDFOR\n" +                           // 18-20
             "    TEST count\n    CASE 1:\n      WaitTime 1;\n    DEFAULT:\n      Decr count;\n    ENDTEST\n" + // 21-26
             "  ENDPROC\n\n" +                                                                           // 27-28
-            "  FUNC num Twice(num x)\n    RETURN x * 2;\n  ENDFUNC\n\n" +                               // 29-32
+            "  FUNC num Twice(num x, num y)\n    RETURN x * 2;\n  ENDFUNC\n\n" +                               // 29-32
             "  TRAP OnStop\n    count := 0;\n  ENDTRAP\n" +                                             // 33-35
             "ENDMODULE\n";                                                                              // 36
 
@@ -222,7 +222,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             ArgumentInfo[] args = _module.GetRoutineArguments(Pos(11, 5, 11, 5));
             Assert.Equal(4, args.Length);
             Assert.Equal("v1000", _module.GetText(_module.GetTextPosFromArgumentNr(Pos(11, 5, 11, 5), args[1].ArgumentNumber)));
-            Assert.Equal(new[] { "x" }, _module.GetRoutineParameters("RAPID/T_ROB1/GTest/Twice").Select(p => p.Name).ToArray());
+            Assert.Equal(new[] { "y", "x" }, _module.GetRoutineParameters("RAPID/T_ROB1/GTest/Twice").Select(p => p.Name).ToArray());
             Assert.Equal(new[] { "id", "label" }, _module.GetRecordComponents("RAPID/T_ROB1/GTest/part").Select(p => p.Name).ToArray());
             SymbolData count = _module.GetSymbolProperties("RAPID/T_ROB1/GTest/count");
             Assert.Equal("num", count.DataType);
@@ -232,7 +232,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             Assert.Equal(SymbolType.Function, twice.Type);
             Assert.Equal("num", twice.DataType);
             Assert.Equal(29, twice.TextPos.StartRow);
-            Assert.Equal("x", twice.RoutineParameters.Single().Name);
+            Assert.Equal(2, twice.RoutineParameters.Length);
             Symbol part = new Symbol(new SymbolInfo("part", "RAPID/T_ROB1/GTest/part", SymbolType.Record), _module);
             Assert.Equal(2, part.RecordComponents.Length);
             Assert.Equal(SymbolType.Record, part.Properties.SymbolType);
@@ -264,6 +264,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             TextPos all = Pos(1, 1, -1, -1);
             SymbolInfo[] nums = _module.SearchSymbolByDataType(all, "num", SymbolSearchMethod.Block, _info.Url, false);
             Assert.Equal(new[] { "count", "Twice" }, nums.Select(s => s.Name).ToArray());
+            // the settings filter: recursive adds the routines' parameters, Scope the other modules' globals
+            Assert.Contains("x", _module.SearchSymbolByDataType(all, "num", SymbolSearchMethod.Block, _info.Url, true).Select(s => s.Name));
+            Assert.Contains("pHome", _module.SearchSymbolByDataType(all, "robtarget", SymbolSearchMethod.Scope, _info.Url, false).Select(s => s.Name));
             SymbolInfo[] routines = _module.SearchSymbolBySymbolTypes(all, SymbolType.Routine, SymbolSearchMethod.Block, _info.Url, false);
             Assert.Equal(new[] { "main", "OnStop", "Twice" }, routines.Select(s => s.Name).OrderBy(n => n).ToArray());
             SymbolInfo[] byName = _module.SearchSymbolsByRegularExpression(all, "^(p10|flag)$", SymbolSearchMethod.Block, _info.Url, false);
@@ -290,8 +293,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             Assert.Equal(ModuleError, HResult(() => _module.GenerateDataTypeTemplate("nosuchtype", at)));
 
             InstructionParameter[] instrParams = _module.GetRoutineInstrParameters("RAPID/T_ROB1/GTest/Twice");
-            Assert.Equal("x", instrParams.Single().Name);
-            Assert.Equal("num", instrParams[0].DataType);
+            Assert.Equal(new[] { "x:num", "y:num" }, instrParams.Select(p => p.Name + ":" + p.DataType).ToArray());
+            InstructionParameter y = _module.ToInstructionParameter(new SymbolInfo("y", "RAPID/T_ROB1/GTest/Twice/y", SymbolType.Parameter));
+            Assert.Equal(new object[] { 2, true, "num" }, new object[] { y.ArgumentNr, y.Required, y.DataType });
 
             Instruction instruction = new Instruction(_info.Url, at, _module);
             Assert.Equal("MoveJ", instruction.GetInstructionName());
