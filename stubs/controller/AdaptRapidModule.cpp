@@ -328,6 +328,8 @@ uint32_t FindTarget(int32_t client, Ctx& x, int32_t sr, int32_t sc, int32_t er, 
   } else if (!text.empty() && text[0] == '[') {
     out.valueRange = r;
     out.key = std::to_string(sr) + "," + std::to_string(sc);
+    for (const rc::TextRange& t : rc::ModPossible(m, nullptr))   // its extent now, after earlier edits
+      if (t.sr == sr && t.sc == sc) out.valueRange = MakeRange(t.sr, t.sc, t.er, t.ec);
   } else if (!text.empty()) {
     const rapid::Node* d = rapid::findDecl(pm, text, rapid::routineAt(pm, MakePos(sr, sc)));
     for (size_t i = 0; !d && i < x.t->modules.size(); ++i) {

@@ -346,15 +346,15 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 string original = string.Empty;
                 named.GetOriginalValue(ref original);
                 Assert.StartsWith("[[100,0,500]", original);
-                named.RestoreToOriginal();
-                Assert.Contains(":=[[100,0,500]", _module.GetText(6, 6));
+                named.CommitToCurrent();
+                named.GetOriginalValue(ref original);
+                Assert.Equal(robot, original);
 
-                literal.OffsetRobTarget(new Pos { X = 10, Y = 0, Z = -5 }, new Pos(), new ExtJoint(), default(CoordinateSystemType));
-                Assert.StartsWith("    MoveL [[210,0,495],[0,0,1,0]", _module.GetText(12, 12));
-                literal.CommitToCurrent();
-                string kept = string.Empty;
-                literal.GetOriginalValue(ref kept);
-                Assert.StartsWith("[[210,0,495]", kept);
+                string line = _module.GetText(12, 12);
+                literal.OffsetRobTarget(new Pos { X = 10, Y = 0, Z = -5.5 }, new Pos(), new ExtJoint(), default(CoordinateSystemType));
+                Assert.StartsWith("    MoveL [[210,0,494.5],[0,0,1,0]", _module.GetText(12, 12));
+                literal.RestoreToOriginal();
+                Assert.Equal(line, _module.GetText(12, 12));
             }
             Assert.Equal(NotFound, HResult(() => new TargetData(new TargetInfo("*", _info.Url, Pos(7, 3, 7, 5))).ModifyPosition(false)));
         }
