@@ -112,10 +112,10 @@ void FollowHeader(rc::Task& t, rc::Module& m, rc::Client* c) {
 }
 
 // Replaces (mode 0) or inserts before (1) / after (2) range r of m's text; query 0 = Try refuses a
-// text that parses with more syntax errors than before. Raises ChangeCount -Type module.
+// text that parses with more syntax errors than before. The core's EditRange bumps the change count
+// and raises ChangeCount -Type module with the extents.
 uint32_t Edit(int32_t client, rc::Task& t, rc::Module& m, int32_t mode, int32_t query, const rapid::Range& r,
               const std::string& textIn, rc::Client* c = nullptr) {
-  // the core's EditRange raises ChangeCount -Type module with the extents
   if (m.readOnly || (m.attributes & (rc::AttrReadOnly | rc::AttrViewOnly | rc::AttrEncoded)))
     return rc::Fail(client, RET_MODULE_ERROR, "Module " + m.name + " is read-only");
   if (mode < 0 || mode > 2) return rc::Fail(client, RET_MODULE_ERROR, "Unknown replace mode");

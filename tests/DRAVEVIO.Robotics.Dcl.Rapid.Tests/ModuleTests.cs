@@ -93,6 +93,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             Assert.Equal(new[] { "main:Procedure", "Twice:Function", "OnStop:Trap" },
                 _module.Routines.Select(r => r.Name + ":" + r.Type).ToArray());
             Assert.True(Module.Exists(_rapid, _module));
+            Assert.Equal(NotFound, HResult(() => new Module(new ModuleInfo("NoSuchModule", _task.Info))));
             using (Module gone = new Module(_info))
             {
                 _task.DeleteModule("GTest");
