@@ -11,9 +11,10 @@
 
 namespace rc {
 
+// Never destroyed, like the model itself: other threads may still call in while the process exits.
 std::recursive_mutex& Mutex() {
-  static std::recursive_mutex m;
-  return m;
+  static std::recursive_mutex* m = new std::recursive_mutex();
+  return *m;
 }
 
 // ---------------------------------------------------------------- strings
@@ -277,8 +278,8 @@ Controller& Ctrl() {
 // ---------------------------------------------------------------- clients and errors
 
 static std::map<int32_t, Client>& Clients() {
-  static std::map<int32_t, Client> m;
-  return m;
+  static auto* m = new std::map<int32_t, Client>();
+  return *m;
 }
 
 static int32_t NextHandle() {

@@ -29,20 +29,21 @@ struct EventClient {
   std::deque<Pending> queue;
 };
 
-// The event queues have their own lock so that WaitEvent never blocks the model.
+// The event queues have their own lock so that WaitEvent never blocks the model. These objects
+// are never destroyed: event-server threads may still wait in them while the process exits.
 std::mutex& QueueMutex() {
-  static std::mutex m;
-  return m;
+  static std::mutex* m = new std::mutex();
+  return *m;
 }
 
 std::condition_variable& QueueSignal() {
-  static std::condition_variable cv;
-  return cv;
+  static std::condition_variable* cv = new std::condition_variable();
+  return *cv;
 }
 
 std::map<int32_t, EventClient>& EventClients() {
-  static std::map<int32_t, EventClient> m;
-  return m;
+  static auto* m = new std::map<int32_t, EventClient>();
+  return *m;
 }
 
 std::string ParamValue(const std::string& param, const std::string& name) {
