@@ -260,9 +260,9 @@ EXPORT uint32_t UnpackExecutionEvent(int32_t client, const char16_t* data, char1
   if (p == std::string::npos) {
     if (!IntAfter(d, "-Event", e)) return Malformed(client, d);
   } else {
-    size_t ev = d.find(" -Event ");
-    if (ev == std::string::npos || !IntAfter(d.substr(ev), "-Event", e) ||
-        !IntAfter(d.substr(d.find(" -Info ") == std::string::npos ? ev : d.find(" -Info ")), "-Info", i))
+    size_t ev = d.find(" -Event "), in = d.find(" -Info ");
+    if (ev == std::string::npos || in == std::string::npos || !IntAfter(d.substr(ev), "-Event", e) ||
+        !IntAfter(d.substr(in), "-Info", i))
       return Malformed(client, d);
     name = Trim(d.substr(p + 6, ev - p - 6));
   }
