@@ -1,7 +1,7 @@
 // Plain stand-in of the controller's RAPID domain adapter (not the real AdaptRapid.dll): the
 // controller-wide services (connection, execution, cycle, task panel, event payload unpacking,
 // controller-wide symbol search, ModPos of all tasks) over the shared controller model.
-#include "model.h"
+#include "frontend.h"
 
 #include <cstdlib>
 
@@ -11,23 +11,11 @@ namespace {
 
 struct RobTaskPanelItem { char16_t* name; int32_t state; int32_t motion; };
 struct PositionExObject { char16_t* taskName; char16_t* moduleName; int32_t startLine, startCol, endLine, endCol; };
-struct SymbolProperties {
-  char16_t* dataType; char16_t* dataTypeUrl;
-  int32_t symbolType, dimension, local, required, number, altNumber, mode, storage, dim1, dim2, dim3;
-};
-struct SymbolObject { char16_t* url; char16_t* name; int32_t type; };
 struct RobSymbolProperties {
   char16_t* name; char16_t* url; int32_t symbolType;
   char16_t* dataTypeUrl; char16_t* dataType;
   int32_t prop1, prop2, prop3, prop4, prop5, prop6, prop7, prop8, prop9, prop10;
   int32_t dim1, dim2, dim3;
-};
-struct SearchPropertiesLimited {
-  int32_t types, method, output;
-  uint32_t line, column;
-  int32_t stackFrame;
-  int32_t recursive, onlyUsed, aliasEqualToBase, equalInReferenceContext, readOnly, readWrite, loopVariable,
-      builtin, installed, localVisibility, globalVisibility;
 };
 
 // The calling rapid client, or NULL after recording the error in the general record.
@@ -51,22 +39,6 @@ bool IntAfter(const std::string& data, const std::string& marker, int32_t& value
 
 uint32_t Malformed(int32_t client, const std::string& data) {
   return Fail(client, RET_MODULE_ERROR, "malformed event data: " + data);
-}
-
-void FillProperties(SymbolProperties& p, const rapid::Symbol& s) {
-  p.dataType = AllocString(s.dataType);
-  p.dataTypeUrl = AllocString(s.dataTypeUrl);
-  p.symbolType = s.symbolType;
-  p.dimension = s.dimension;
-  p.local = s.local;
-  p.required = s.required;
-  p.number = s.argNo;
-  p.altNumber = s.altNo;
-  p.mode = s.mode;
-  p.storage = s.storage;
-  p.dim1 = s.dims[0];
-  p.dim2 = s.dims[1];
-  p.dim3 = s.dims[2];
 }
 
 // prop1..prop10 by symbol kind: modules (system, encoded, noview, nostepin, viewonly, readonly,
@@ -124,32 +96,11 @@ RobSymbolProperties* RobSymbolArray(const std::vector<rapid::Symbol>& syms) {
   return out;
 }
 
-rapid::SearchQuery Query(const SearchPropertiesLimited& p, const char16_t* dataType, const char16_t* regExp,
-                         const char16_t* blockUrl, int32_t blockType) {
-  rapid::SearchQuery q;
-  q.types = p.types;
-  q.method = p.method;
-  q.line = p.line;
-  q.column = p.column;
-  q.recursive = p.recursive != 0;
-  q.local = p.localVisibility != 0;
-  q.global = p.globalVisibility != 0;
-  q.builtin = p.builtin != 0;
-  q.installed = p.installed != 0;
-  q.readOnly = p.readOnly != 0;
-  q.readWrite = p.readWrite != 0;
-  q.blockType = blockType;
-  q.blockUrl = ToUtf8(blockUrl);
-  q.dataType = ToUtf8(dataType);
-  q.regex = ToUtf8(regExp);
-  return q;
-}
-
-uint32_t RunSearch(int32_t client, const rapid::SearchQuery& q, std::vector<rapid::Symbol>& out) {
-  int r = rapid::search(AllScope(), q, out);
-  if (r == rapid::SEARCH_NoBlock) return Fail(client, RET_NOT_FOUND, "block not found: " + q.blockUrl);
-  if (r == rapid::SEARCH_BadRegex) return Fail(client, RET_MODULE_ERROR, "bad regular expression: " + q.regex);
-  return RET_OK;
+// A controller-wide search (every module of every task).
+uint32_t Search(int32_t client, const SearchPropertiesLimited& p, const char16_t* dataType, const char16_t* regExp,
+                const char16_t* blockUrl, int32_t blockType, std::vector<rapid::Symbol>& found) {
+  return RunSearch(client, AllScope(),
+                   SearchQueryOf(p, p.types, blockType, ToUtf8(blockUrl), ToUtf8(dataType), ToUtf8(regExp)), found);
 }
 
 }  // namespace
@@ -342,17 +293,11 @@ EXPORT uint32_t SearchSymbolsEx(int32_t client, SearchPropertiesLimited* p, cons
   RC_LOCK;
   if (!Rapid(client)) return RET_MODULE_ERROR;
   std::vector<rapid::Symbol> found;
-  uint32_t r = RunSearch(client, Query(*p, dataType, regExp, blockUrl, blockType), found);
+  uint32_t r = Search(client, *p, dataType, regExp, blockUrl, blockType, found);
   if (IsError(r)) return r;
   *count = int32_t(found.size());
-  if (p->output == 0 || found.empty()) return RET_OK;   // count only: nothing to free
-  auto* out = static_cast<SymbolObject*>(AllocBlock(found.size() * sizeof(SymbolObject)));
-  for (size_t i = 0; i < found.size(); ++i) {
-    out[i].url = AllocString((p->output & 2) ? found[i].url : std::string());
-    out[i].name = AllocString((p->output & 1) ? found[i].name : std::string());
-    out[i].type = found[i].symbolType;
-  }
-  *syms = out;
+  if (p->output == 0) return RET_OK;   // count only: nothing to free
+  *syms = SymbolObjects(found, p->output);
   return RET_OK;
 }
 
@@ -365,7 +310,7 @@ EXPORT uint32_t SearchRobSymbolDynamic(int32_t client, SearchPropertiesLimited* 
   RC_LOCK;
   if (!Rapid(client)) return RET_MODULE_ERROR;
   std::vector<rapid::Symbol> found;
-  uint32_t r = RunSearch(client, Query(*p, dataType, regExp, blockUrl, 255), found);
+  uint32_t r = Search(client, *p, dataType, regExp, blockUrl, 255, found);
   if (IsError(r)) return r;
   *syms = RobSymbolArray(found);
   *count = int32_t(found.size());
@@ -379,9 +324,7 @@ EXPORT uint32_t GetSymbolProperties(int32_t client, const char16_t* url, SymbolP
   std::string u = ToUtf8(url);
   rapid::Symbol s;
   if (!rapid::lookup(AllScope(), u, s)) return Fail(client, RET_NOT_FOUND, "symbol not found: " + u);
-  auto* out = static_cast<SymbolProperties*>(AllocBlock(sizeof(SymbolProperties)));
-  FillProperties(*out, s);
-  *props = out;
+  *props = NewSymbolProperties(s);
   return RET_OK;
 }
 
@@ -396,21 +339,9 @@ EXPORT uint32_t GetRobSymbolDynamic(int32_t client, const char16_t* url, RobSymb
   return RET_OK;
 }
 
-EXPORT void FreeSymbolObjects(SymbolObject* p, int32_t count) {
-  if (!p) return;
-  for (int32_t i = 0; i < count; ++i) {
-    FreeBlock(p[i].url);
-    FreeBlock(p[i].name);
-  }
-  FreeBlock(p);
-}
+EXPORT void FreeSymbolObjects(SymbolObject* p, int32_t count) { FreeSymbolObjectArray(p, count); }
 
-EXPORT void FreeSymbolProperties(SymbolProperties* p) {
-  if (!p) return;
-  FreeBlock(p->dataType);
-  FreeBlock(p->dataTypeUrl);
-  FreeBlock(p);
-}
+EXPORT void FreeSymbolProperties(SymbolProperties* p) { FreeSymbolPropertiesBlock(p); }
 
 EXPORT uint32_t FreeRobSymbolDynamic(RobSymbolProperties* p, int32_t count) {
   FreeRobSymbols(p, count);

@@ -2,8 +2,7 @@
 // points that AdaptModule.cs imports, answered from the one in-memory model (core/model.h) and the small
 // RAPID engine (core/rapid_lang.h). A module client is bound to the module named in its Connect URL;
 // every position is 1-based and inclusive in that module's current text.
-#include "model.h"
-#include "rapid_lang.h"
+#include "frontend.h"
 
 #include <cctype>
 #include <cmath>
@@ -13,6 +12,9 @@
 
 using rc::RET_MODULE_ERROR;
 using rc::RET_NOT_FOUND;
+using rc::SearchPropertiesLimited;
+using rc::SymbolObject;
+using rc::SymbolProperties;
 
 namespace {
 
@@ -20,26 +22,13 @@ namespace {
 struct PositionObject { int32_t startLine, startCol, endLine, endCol; };
 struct RobObjectChildren { PositionObject p[10]; };
 struct ArgumentObject { int32_t argNo, altNo, startLine, startCol, endLine, endCol; };
-struct SymbolObject { char16_t* url; char16_t* name; int32_t type; };
-struct SymbolProperties {
-  char16_t* dataType; char16_t* dataTypeUrl;
-  int32_t symbolType, dimension, local, required, number, altNumber, mode, storage, dim1, dim2, dim3;
-};
 struct RobRulesArg {
   uint32_t argNo; int32_t required; char16_t* argName; char16_t* argSym; int32_t declare;
   char16_t* objType; char16_t* dataType; char16_t* dataValue;
 };
 struct PrefDataTypeObj { char16_t* name; char16_t* type; };
 struct InstrTemplateItem { char16_t* text; };
-struct SearchPropertiesLimited {
-  int32_t types, method, output; uint32_t line, column; int32_t stackFrame;
-  int32_t recursive, onlyUsed, aliasEqualToBase, equalInReferenceContext, readOnly, readWrite,
-      loopVariable, builtin, installed, localVisibility, globalVisibility;
-};
-static_assert(sizeof(SymbolProperties) == 64, "SymbolProperties layout");
-static_assert(sizeof(SymbolObject) == 24, "SymbolObject layout");
 static_assert(sizeof(RobRulesArg) == 56, "RobRulesArg layout");
-static_assert(sizeof(SearchPropertiesLimited) == 68, "SearchPropertiesLimited layout");
 static_assert(sizeof(RobObjectChildren) == 160, "RobObjectChildren layout");
 
 constexpr uint32_t VALID = 0x00048000, INVALID = 0x00048006, NOTHING_TO_SYNC = 0x00048005;
@@ -177,12 +166,8 @@ bool ObjectAt(const rapid::Module& pm, rapid::Pos p, int dest, Obj& out) {
 }
 
 // ---- symbols ----
-SymbolObject ToSymbolObject(const rapid::Symbol& s) {
-  return SymbolObject{rc::AllocString(s.url), rc::AllocString(s.name), s.symbolType};
-}
 uint32_t ReturnSymbols(const std::vector<rapid::Symbol>& v, SymbolObject** syms, int32_t* count) {
-  *syms = AllocArray<SymbolObject>(v.size());
-  for (size_t i = 0; i < v.size(); ++i) (*syms)[i] = ToSymbolObject(v[i]);
+  *syms = rc::SymbolObjects(v);
   *count = (int32_t)v.size();
   return rc::RET_OK;
 }
@@ -231,21 +216,11 @@ uint32_t Search(int32_t client, SearchPropertiesLimited* p, const std::string& b
   Ctx x;
   if (uint32_t e = Resolve(client, x)) return e;
   if (!p) return rc::Fail(client, RET_MODULE_ERROR, "No search properties");
-  rapid::SearchQuery q;
-  q.types = types;
-  q.method = p->method;
-  q.line = p->line; q.column = p->column;
-  q.recursive = p->recursive != 0;
-  q.local = p->localVisibility != 0; q.global = p->globalVisibility != 0;
-  q.builtin = p->builtin != 0; q.installed = p->installed != 0;
-  q.readOnly = p->readOnly != 0; q.readWrite = p->readWrite != 0;
-  q.blockUrl = blockUrl; q.dataType = dataType; q.regex = regExp;
   ScopeHold h;
   BuildScope(*x.m, h);
   std::vector<rapid::Symbol> found;
-  int r = rapid::search(h.scope, q, found);
-  if (r == rapid::SEARCH_NoBlock) return rc::Fail(client, RET_NOT_FOUND, "No block " + blockUrl);
-  if (r == rapid::SEARCH_BadRegex) return rc::Fail(client, RET_MODULE_ERROR, "Bad regular expression " + regExp);
+  rapid::SearchQuery q = rc::SearchQueryOf(*p, types, 255, blockUrl, dataType, regExp);
+  if (uint32_t e = rc::RunSearch(client, h.scope, q, found)) return e;
   if (p->output == 0) { *count = (int32_t)found.size(); return rc::RET_OK; }   // count only
   return ReturnSymbols(found, syms, count);
 }
@@ -770,19 +745,7 @@ EXPORT uint32_t GetSymbolProperties(int32_t client, const char16_t* url, SymbolP
   BuildScope(*x.m, h);
   rapid::Symbol s;
   if (!rapid::lookup(h.scope, u, s)) return rc::Fail(client, RET_NOT_FOUND, "No symbol " + u);
-  SymbolProperties* p = AllocArray<SymbolProperties>(1);
-  p->dataType = rc::AllocString(s.dataType);
-  p->dataTypeUrl = rc::AllocString(s.dataTypeUrl);
-  p->symbolType = s.symbolType;
-  p->dimension = s.dimension;
-  p->local = s.local;
-  p->required = s.required;
-  p->number = s.argNo;
-  p->altNumber = s.altNo;
-  p->mode = s.mode;
-  p->storage = s.storage;
-  p->dim1 = s.dims[0]; p->dim2 = s.dims[1]; p->dim3 = s.dims[2];
-  *props = p;
+  *props = rc::NewSymbolProperties(s);
   return rc::RET_OK;
 }
 
@@ -959,18 +922,9 @@ EXPORT void FreeArray(InstrTemplateItem* p, int32_t count) {
 
 EXPORT void FreePositionArray(PositionObject* p, int32_t count) { rc::FreeBlock(p); }
 
-EXPORT void FreeSymbolObjects(SymbolObject* p, int32_t count) {
-  if (!p) return;
-  for (int32_t i = 0; i < count; ++i) { rc::FreeBlock(p[i].url); rc::FreeBlock(p[i].name); }
-  rc::FreeBlock(p);
-}
+EXPORT void FreeSymbolObjects(SymbolObject* p, int32_t count) { rc::FreeSymbolObjectArray(p, count); }
 
-EXPORT void FreeSymbolProperties(SymbolProperties* p) {
-  if (!p) return;
-  rc::FreeBlock(p->dataType);
-  rc::FreeBlock(p->dataTypeUrl);
-  rc::FreeBlock(p);
-}
+EXPORT void FreeSymbolProperties(SymbolProperties* p) { rc::FreeSymbolPropertiesBlock(p); }
 
 EXPORT void FreeArgumentObjectArray(ArgumentObject* p, int32_t count) { rc::FreeBlock(p); }
 

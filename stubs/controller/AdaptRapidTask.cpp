@@ -2,7 +2,7 @@
 // one task (state, program and motion pointer, modules and programs from files, build, robot position,
 // pick lists, service routines, ModPos of the task, task-level symbol search, event payload unpacking)
 // over the shared controller model.
-#include "model.h"
+#include "frontend.h"
 
 #include <dirent.h>
 #include <sys/stat.h>
@@ -20,14 +20,6 @@ struct PickListItem { char16_t* name; char16_t* instruction; int32_t parameter, 
 struct ServiceRoutineItem { char16_t* name; char16_t* url; int32_t isServiceRoutine; };
 struct MechUnitItem { char16_t* name; int32_t type; };
 struct BuildErrorItem { char16_t* task; char16_t* module; uint32_t line, column; int32_t code; };
-struct SymbolObject { char16_t* url; char16_t* name; int32_t type; };
-struct SearchPropertiesLimited {
-  int32_t types, method, output;
-  uint32_t line, column;
-  int32_t stackFrame;
-  int32_t recursive, onlyUsed, aliasEqualToBase, equalInReferenceContext, readOnly, readWrite, loopVariable,
-      builtin, installed, localVisibility, globalVisibility;
-};
 
 // Pointer states of GetPCPPosition / GetMotionPointer.
 constexpr uint32_t RET_PP_MODULE_GONE = 0xC0048405;
@@ -500,35 +492,13 @@ uint32_t Search(int32_t client, SearchPropertiesLimited* p, const char16_t* bloc
   *size = sizeof(SymbolObject);
   RC_LOCK;
   TASK_OR_FAIL(t, client);
-  rapid::SearchQuery q;
-  q.types = types;
-  q.method = p->method;
-  q.line = p->line;
-  q.column = p->column;
-  q.recursive = p->recursive != 0;
-  q.local = p->localVisibility != 0;
-  q.global = p->globalVisibility != 0;
-  q.builtin = p->builtin != 0;
-  q.installed = p->installed != 0;
-  q.readOnly = p->readOnly != 0;
-  q.readWrite = p->readWrite != 0;
-  q.blockType = blockType;
-  q.blockUrl = ToUtf8(blockUrl);
-  if (q.blockUrl.empty()) q.blockUrl = "RAPID/" + t->name;
-  q.dataType = ToUtf8(dataType);
-  q.regex = ToUtf8(regExp);
+  std::string block = ToUtf8(blockUrl);
+  if (block.empty()) block = "RAPID/" + t->name;
   std::vector<rapid::Symbol> found;
-  int r = rapid::search(TaskScope(*t), q, found);
-  if (r == rapid::SEARCH_NoBlock) return Fail(client, RET_NOT_FOUND, "block not found: " + q.blockUrl);
-  if (r == rapid::SEARCH_BadRegex) return Fail(client, RET_MODULE_ERROR, "bad regular expression: " + q.regex);
-  if (found.empty()) return RET_OK;
-  auto* out = static_cast<SymbolObject*>(AllocBlock(found.size() * sizeof(SymbolObject)));
-  for (size_t i = 0; i < found.size(); ++i) {
-    out[i].url = AllocString(found[i].url);
-    out[i].name = AllocString(found[i].name);
-    out[i].type = found[i].symbolType;
-  }
-  *syms = out;
+  uint32_t r = RunSearch(client, TaskScope(*t),
+                         SearchQueryOf(*p, types, blockType, block, ToUtf8(dataType), ToUtf8(regExp)), found);
+  if (IsError(r)) return r;
+  *syms = SymbolObjects(found);
   *count = int32_t(found.size());
   return RET_OK;
 }
@@ -1173,14 +1143,7 @@ EXPORT uint32_t SearchSymbols(int32_t client, SearchPropertiesLimited* p, const 
                 size);
 }
 
-EXPORT void FreeSymbolObjects(SymbolObject* p, int32_t count) {
-  if (!p) return;
-  for (int32_t i = 0; i < count; ++i) {
-    FreeBlock(p[i].url);
-    FreeBlock(p[i].name);
-  }
-  FreeBlock(p);
-}
+EXPORT void FreeSymbolObjects(SymbolObject* p, int32_t count) { FreeSymbolObjectArray(p, count); }
 
 // ---------------------------------------------------------------- event payloads
 
