@@ -112,26 +112,6 @@ void AfterModulesChanged(Task& t) {
   UpdateTaskState(t);
 }
 
-// A procedure of the task by name with the module that declares it.
-const rapid::Node* FindRoutine(Task& t, const std::string& name, Module** where) {
-  for (auto& m : t.modules) {
-    const rapid::Node* r = rapid::findRoutine(Parsed(*m), name);
-    if (r) {
-      *where = m.get();
-      return r;
-    }
-  }
-  return nullptr;
-}
-
-// The PP at the start of a routine: its first statement, else its ENDPROC.
-TextRange RoutineStart(const rapid::Node* routine) {
-  const rapid::Node* s = rapid::firstStatement(routine);
-  if (s) return ToTR(s->range);
-  const rapid::Range& end = routine->part[routine->type == rapid::OT_ProcDecl ? 8 : 6];
-  return ToTR(end.absent() ? routine->range : end);
-}
-
 // Moves the PP of t to routine (in module m) at the given level; a routine that takes parameters or
 // is no procedure cannot be an entry point.
 uint32_t PPToRoutine(int32_t client, Task& t, Module* m, const rapid::Node* routine, const std::string& name,

@@ -251,6 +251,12 @@ std::vector<TextRange> ModPossible(Module& m, const TextRange* within);
 uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis, std::string* err);
 
 // ---- execution ----
+// A routine of task t by name (case-insensitive, first in module order) and the module that declares
+// it; NULL when there is none.
+const rapid::Node* FindRoutine(Task& t, const std::string& name, Module** where);
+// Where the PP stands at the start of a routine: its first statement, or its end keyword (ENDPROC,
+// ENDFUNC, ENDTRAP) when the body is empty.
+TextRange RoutineStart(const rapid::Node* routine);
 // The task's program pointer to the first statement of its entry routine (RET_NOT_FOUND /
 // RET_ILLEGAL_ENTRY_POINT / RET_PROG_NOT_LOADED otherwise); raises PPPosition.
 uint32_t ResetTaskPP(Task& t, std::string* err);

@@ -20,27 +20,6 @@ TextRange ToTR(const rapid::Range& r) {
   return t;
 }
 
-// A procedure of the task by name, with the module that declares it.
-const rapid::Node* FindProc(Task& t, const std::string& name, Module** where) {
-  for (auto& m : t.modules) {
-    const rapid::Node* r = rapid::findRoutine(Parsed(*m), name);
-    if (r) {
-      *where = m.get();
-      return r;
-    }
-  }
-  return nullptr;
-}
-
-// Where the PP stands in a routine before its first statement: the first statement, or the
-// routine's end when the body is empty.
-TextRange RoutineStart(const rapid::Node* routine) {
-  const rapid::Node* s = rapid::firstStatement(routine);
-  if (s) return ToTR(s->range);
-  const rapid::Range& end = routine->part[routine->type == rapid::OT_ProcDecl ? 8 : 6];
-  return ToTR(end.absent() ? routine->range : end);
-}
-
 // One step of task t's PP in the given mode. Stepping past a routine's last statement goes back to
 // the entry routine's start (a new cycle).
 void StepTask(Task& t, int32_t mode) {
@@ -59,7 +38,7 @@ void StepTask(Task& t, int32_t mode) {
   } else {
     if (mode == ModeStepIn && cur->type == rapid::OT_ProcCall) {
       Module* where = nullptr;
-      const rapid::Node* callee = FindProc(t, cur->name, &where);
+      const rapid::Node* callee = FindRoutine(t, cur->name, &where);
       if (callee && callee->type == rapid::OT_ProcDecl && rapid::firstStatement(callee)) {
         target = where;
         next = rapid::firstStatement(callee);
@@ -94,6 +73,25 @@ void SetStatus(int32_t status) {
 
 }  // namespace
 
+const rapid::Node* FindRoutine(Task& t, const std::string& name, Module** where) {
+  for (auto& m : t.modules) {
+    const rapid::Node* r = rapid::findRoutine(Parsed(*m), name);
+    if (r) {
+      *where = m.get();
+      return r;
+    }
+  }
+  return nullptr;
+}
+
+// The end keyword is slot P9 of a PROC or FUNC and P7 of a TRAP (GetObjectChildren order).
+TextRange RoutineStart(const rapid::Node* routine) {
+  const rapid::Node* s = rapid::firstStatement(routine);
+  if (s) return ToTR(s->range);
+  const rapid::Range& end = routine->part[routine->type == rapid::OT_TrapDecl ? 6 : 8];
+  return ToTR(end.absent() ? routine->range : end);
+}
+
 void SetPP(Task& t, const std::string& module, const std::string& routine, const TextRange& r) {
   t.pp.present = true;
   t.pp.module = module;
@@ -126,7 +124,7 @@ uint32_t ResetTaskPP(Task& t, std::string* err) {
     return RET_PROG_NOT_LOADED;
   }
   Module* where = nullptr;
-  const rapid::Node* entry = FindProc(t, t.entryPoint, &where);
+  const rapid::Node* entry = FindRoutine(t, t.entryPoint, &where);
   if (!entry) {
     ClearPP(t);
     if (err) *err = "entry routine " + t.entryPoint + " not found in task " + t.name;
