@@ -281,45 +281,12 @@ void SetNum(Agg& a, double v) {
 }
 constexpr double UNUSED_AXIS = 9E+09;
 
-// The text a ModPos call at a range works on, found as the core's ModifyPosition finds it: a robtarget
-// data declaration (its value), a robtarget literal, or a reference to robtarget data (its value, in
-// whichever module of the task declares it). key names the original kept in that module's originals.
-struct Target {
-  rc::Module* declModule = nullptr;
-  rapid::Range valueRange;
-  std::string key;
-};
+// The text a ModPos call at a range works on, found by the core (rc::FindModPosTarget).
+using Target = rc::ModPosTarget;
 
 uint32_t FindTarget(int32_t client, Ctx& x, int32_t sr, int32_t sc, int32_t er, int32_t ec, Target& out) {
-  rc::Module& m = *x.m;
-  const rapid::Module& pm = rc::Parsed(m);
-  rapid::Range r = MakeRange(sr, sc, er, ec);
-  std::string text = rc::Trim(rc::GetRange(m.text, rc::TextRange{sr, sc, er, ec}));
-  out.declModule = &m;
-  const rapid::Node* n = rapid::objectCovering(pm, r);
-  if (n && n->isData() && rapid::ieq(n->dataType, "robtarget")) {
-    out.valueRange = n->part[4];
-    out.key = n->name;
-  } else if (!text.empty() && text[0] == '[') {
-    out.valueRange = r;
-    out.key = std::to_string(sr) + "," + std::to_string(sc);
-    for (const rc::TextRange& t : rc::ModPossible(m, nullptr))   // its extent now, after earlier edits
-      if (t.sr == sr && t.sc == sc) out.valueRange = MakeRange(t.sr, t.sc, t.er, t.ec);
-  } else if (!text.empty()) {
-    const rapid::Node* d = rapid::findDecl(pm, text, rapid::routineAt(pm, MakePos(sr, sc)));
-    for (size_t i = 0; !d && i < x.t->modules.size(); ++i) {
-      if (x.t->modules[i].get() == &m) continue;
-      d = rapid::findDecl(rc::Parsed(*x.t->modules[i]), text);
-      if (d && d->local) d = nullptr;
-      if (d) out.declModule = x.t->modules[i].get();
-    }
-    if (d && d->isData() && rapid::ieq(d->dataType, "robtarget")) {
-      out.valueRange = d->part[4];
-      out.key = d->name;
-    }
-  }
-  if (out.valueRange.absent())
-    return rc::Fail(client, RET_NOT_FOUND, "No robtarget at " + rc::RangeText({sr, sc, er, ec}) + " in " + m.name);
+  if (!rc::FindModPosTarget(*x.t, *x.m, rc::TextRange{sr, sc, er, ec}, out))
+    return rc::Fail(client, RET_NOT_FOUND, "No robtarget at " + rc::RangeText({sr, sc, er, ec}) + " in " + x.m->name);
   return rc::RET_OK;
 }
 std::string OriginalKey(const Target& tg) { return tg.key; }

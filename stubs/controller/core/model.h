@@ -249,6 +249,16 @@ std::vector<TextRange> ModPossible(Module& m, const TextRange* within);
 // axes. The first original value is kept in the changed module's `originals` under the data name
 // (or "row,col" of a literal). RET_PROG_RUNNING while t runs, RET_NOT_FOUND when r holds no robtarget.
 uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis, std::string* err);
+// The text a ModPos call at r of module m works on: a robtarget data declaration (its value), a
+// robtarget literal (its extent now, after earlier edits, found by its start) or a reference to
+// robtarget data (its value, in whichever module of t declares it). key names the original kept in
+// declModule's originals. false when r holds no robtarget.
+struct ModPosTarget {
+  Module* declModule = nullptr;
+  rapid::Range valueRange;
+  std::string key;
+};
+bool FindModPosTarget(Task& t, Module& m, const TextRange& r, ModPosTarget& out);
 
 // ---- execution ----
 // A routine of task t by name (case-insensitive, first in module order) and the module that declares

@@ -97,23 +97,19 @@ std::vector<TextRange> ModPossible(Module& m, const TextRange* within) {
   return out;
 }
 
-uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis, std::string* err) {
-  if (t.execState == ExStarted) {
-    if (err) *err = "program running in task " + t.name;
-    return RET_PROG_RUNNING;
-  }
+bool FindModPosTarget(Task& t, Module& m, const TextRange& r, ModPosTarget& out) {
   const rapid::Module& pm = Parsed(m);
   std::string text = Trim(GetRange(m.text, r));
-  Module* target = &m;
-  rapid::Range value;
-  std::string key;
+  out.declModule = &m;
   const rapid::Node* n = rapid::objectCovering(pm, ToR(r));
   if (n && n->isData() && IsRobTarget(n->dataType)) {
-    value = n->part[4];
-    key = n->name;
+    out.valueRange = n->part[4];
+    out.key = n->name;
   } else if (!text.empty() && text[0] == '[') {
-    value = ToR(r);
-    key = std::to_string(r.sr) + "," + std::to_string(r.sc);
+    out.valueRange = ToR(r);
+    out.key = std::to_string(r.sr) + "," + std::to_string(r.sc);
+    for (const TextRange& p : ModPossible(m, nullptr))
+      if (p.sr == r.sr && p.sc == r.sc) out.valueRange = ToR(p);
   } else if (!text.empty()) {
     rapid::Pos p;
     p.row = r.sr;
@@ -123,20 +119,30 @@ uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis,
       if (t.modules[i].get() == &m) continue;
       d = rapid::findDecl(Parsed(*t.modules[i]), text);
       if (d && d->local) d = nullptr;
-      if (d) target = t.modules[i].get();
+      if (d) out.declModule = t.modules[i].get();
     }
     if (d && d->isData() && IsRobTarget(d->dataType)) {
-      value = d->part[4];
-      key = d->name;
+      out.valueRange = d->part[4];
+      out.key = d->name;
     }
   }
-  if (value.absent()) {
+  return !out.valueRange.absent();
+}
+
+uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis, std::string* err) {
+  if (t.execState == ExStarted) {
+    if (err) *err = "program running in task " + t.name;
+    return RET_PROG_RUNNING;
+  }
+  ModPosTarget tg;
+  if (!FindModPosTarget(t, m, r, tg)) {
     if (err) *err = "no robtarget at " + RangeText(r) + " of module " + m.name;
     return RET_NOT_FOUND;
   }
-  TextRange vr = ToTR(value);
+  Module* target = tg.declModule;
+  TextRange vr = ToTR(tg.valueRange);
   std::string old = GetRange(target->text, vr);
-  if (!target->originals.count(key)) target->originals[key] = old;
+  if (!target->originals.count(tg.key)) target->originals[tg.key] = old;
   EditRange(*target, vr, NewValue(t, old, extAxis), 0);
   return RET_OK;
 }
