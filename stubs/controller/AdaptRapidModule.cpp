@@ -111,7 +111,7 @@ uint32_t Edit(int32_t client, rc::Task& t, rc::Module& m, int32_t mode, int32_t 
   std::string s = rapid::normalizeNewlines(textIn);
   std::string text = m.text;
   if (!rapid::replaceRange(text, r, s, mode))
-    return rc::Fail(client, RET_MODULE_ERROR, "Range " + rc::RangeText({r.sr, r.sc, r.er, r.ec}) +
+    return rc::Fail(client, RET_MODULE_ERROR, "Range " + rc::RangeText(rc::ToTR(r)) +
                                                   " is outside module " + m.name);
   if (query == 0) {
     auto before = rapid::parseModule(WithoutPlaceholders(m.text));
@@ -122,7 +122,7 @@ uint32_t Edit(int32_t client, rc::Task& t, rc::Module& m, int32_t mode, int32_t 
                                                         std::to_string(d.col) + ": " + d.msg);
     }
   }
-  rc::EditRange(m, rc::TextRange{r.sr, r.sc, r.er, r.ec}, s, mode);
+  rc::EditRange(m, rc::ToTR(r), s, mode);
   FollowHeader(t, m, c);
   return rc::RET_OK;
 }

@@ -53,12 +53,6 @@ uint32_t Running(int32_t client, const Task& t) {
   return Fail(client, RET_PROG_RUNNING, "program running in task " + t.name);
 }
 
-TextRange ToTR(const rapid::Range& r) {
-  TextRange t;
-  t.sr = r.sr; t.sc = r.sc; t.er = r.er; t.ec = r.ec;
-  return t;
-}
-
 rapid::Pos StartOf(int32_t row, int32_t col) {
   rapid::Pos p;
   p.row = row;

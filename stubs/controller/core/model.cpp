@@ -413,12 +413,6 @@ size_t OffsetOf(const std::string& text, int32_t row, int32_t col) {
   return rapid::offsetOf(text, p, off) ? off : std::string::npos;
 }
 
-static rapid::Range ToR(const TextRange& r) {
-  rapid::Range x;
-  x.sr = r.sr; x.sc = r.sc; x.er = r.er; x.ec = r.ec;
-  return x;
-}
-
 std::string GetRange(const std::string& text, const TextRange& r) {
   std::string out;
   rapid::getRange(text, ToR(r), out);

@@ -77,6 +77,13 @@ char16_t* AllocString(const std::u16string& s);
 // ---- text coordinates: 1-based, inclusive; ec == -1 = to end of line, er == -1 = open ----
 struct TextRange { int32_t sr = 0, sc = 0, er = 0, ec = 0; };
 std::string RangeText(const TextRange& r);          // "sr,sc,er,ec"
+// The same range as the engine's rapid::Range and back.
+inline rapid::Range ToR(const TextRange& r) {
+  rapid::Range x;
+  x.sr = r.sr; x.sc = r.sc; x.er = r.er; x.ec = r.ec;
+  return x;
+}
+inline TextRange ToTR(const rapid::Range& r) { return TextRange{r.sr, r.sc, r.er, r.ec}; }
 
 // ---- model ----
 struct Module {

@@ -14,12 +14,6 @@ rapid::Pos StartOf(const TextRange& r) {
   return p;
 }
 
-TextRange ToTR(const rapid::Range& r) {
-  TextRange t;
-  t.sr = r.sr; t.sc = r.sc; t.er = r.er; t.ec = r.ec;
-  return t;
-}
-
 // One step of task t's PP in the given mode. Stepping past a routine's last statement goes back to
 // the entry routine's start (a new cycle).
 void StepTask(Task& t, int32_t mode) {

@@ -7,18 +7,6 @@ namespace rc {
 
 namespace {
 
-rapid::Range ToR(const TextRange& r) {
-  rapid::Range x;
-  x.sr = r.sr; x.sc = r.sc; x.er = r.er; x.ec = r.ec;
-  return x;
-}
-
-TextRange ToTR(const rapid::Range& r) {
-  TextRange t;
-  t.sr = r.sr; t.sc = r.sc; t.er = r.er; t.ec = r.ec;
-  return t;
-}
-
 bool IsRobTarget(const std::string& type) { return rapid::ieq(type, "robtarget"); }
 
 // The components of an aggregate literal "[a,[b,c],d]" at its top level; false when s is none.
