@@ -282,6 +282,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 Assert.Equal(TaskState.Empty, _rob2.State);
                 Assert.Equal(string.Empty, _rob2.ProgramName);
                 Assert.Null(_rob2.ProgramPointer);
+                // A start with a selected task that has no program is refused with RET_PROG_NOT_LOADED.
+                Assert.Equal(unchecked((int)0xC004A800), Code(() => _rapid.Start(RegainMode.Continue, StartCheck.None, RobUseTSPState.RobUseTSPState_NormalTasks, ExecutionMode.Continous)));
 
                 string s4 = WriteModule("Cell.prg", "MODULE CellA\n  PROC main()\n    Feed;\n  ENDPROC\nENDMODULE\nMODULE CellB\n  PROC Feed()\n  ENDPROC\nENDMODULE\n");
                 Assert.Equal(BuildStatusType.OK, _rob2.LoadS4Program(s4));
