@@ -286,7 +286,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     /// Casts each raw code to ReturnCodeRobAPI in the same order. Every property below builds a new
     /// array on each call.
     /// </summary>
-    private static ReturnCodeRobAPI[] ReturnCodes(params uint[] codes)
+    internal static ReturnCodeRobAPI[] ReturnCodes(params uint[] codes)
     {
       ReturnCodeRobAPI[] result = new ReturnCodeRobAPI[codes.Length];
       for (int i = 0; i < codes.Length; i++)

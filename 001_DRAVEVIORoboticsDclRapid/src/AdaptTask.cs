@@ -273,34 +273,26 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     private const string FILE = "Dcl.rapid/AdaptTask.cs";
 
-    private static ReturnCodeRobAPI[] ReturnCodes(params uint[] codes)
-    {
-      ReturnCodeRobAPI[] result = new ReturnCodeRobAPI[codes.Length];
-      for (int i = 0; i < codes.Length; i++)
-        result[i] = (ReturnCodeRobAPI)codes[i];
-      return result;
-    }
-
     private static ReturnCodeRobAPI[] AllowedDefaultCodes
     {
-      get { return ReturnCodes(0xC004FFFE); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE); }
     }
 
     private static ReturnCodeRobAPI[] AllowedNotFoundCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0049000); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0049000); }
     }
 
     private static ReturnCodeRobAPI[] AllowedWriteCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007); }
     }
 
     private static ReturnCodeRobAPI[] AllowedPCPCodes
     {
       get
       {
-        return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049008, 0xC0048418,
+        return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049008, 0xC0048418,
                            0xC0049000, 0xC004900F, 0xC004900E, 0xC004900D);
       }
     }
@@ -309,7 +301,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     {
       get
       {
-        return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049008, 0xC0048418,
+        return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049008, 0xC0048418,
                            0xC0049000, 0xC004900F, 0xC004900E, 0xC004900D, 0xC004A801);
       }
     }
@@ -320,48 +312,48 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     /// </summary>
     private static ReturnCodeRobAPI[] AllowedProgramPointerCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0048405, 0xC0049021, 0xC0049007); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048405, 0xC0049021, 0xC0049007); }
     }
 
     private static ReturnCodeRobAPI[] AllowedMotionPointerCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0048405, 0xC0049021); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048405, 0xC0049021); }
     }
 
     private static ReturnCodeRobAPI[] AllowedExecutionTypeCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0049007); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0049007); }
     }
 
     private static ReturnCodeRobAPI[] AllowedLoadCodes
     {
       get
       {
-        return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049000, 0xC004A801,
+        return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049000, 0xC004A801,
                            0xC0049012);
       }
     }
 
     private static ReturnCodeRobAPI[] AllowedSaveCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0049000, 0xC0049012); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0049000, 0xC0049012); }
     }
 
     private static ReturnCodeRobAPI[] AllowedDeleteCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049000, 0xC004A801); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC0049000, 0xC004A801); }
     }
 
     private static ReturnCodeRobAPI[] AllowedUnloadCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC004A801); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC004A801); }
     }
 
     private static ReturnCodeRobAPI[] AllowedModifyPositionCodes
     {
       get
       {
-        return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC004A800, 0xC004A801,
+        return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC004A800, 0xC004A801,
                            0xC004A803, 0xC0049012, 0xC0049001, 0xC0049000, 0xC004A802, 0xC004A806, 0xC0048420,
                            0xC004841F);
       }
@@ -369,7 +361,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     private static ReturnCodeRobAPI[] AllowedCommitRestoreCodes
     {
-      get { return ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC004841E, 0xC0049011); }
+      get { return AdaptRapid.ReturnCodes(0xC004FFFE, 0xC0048407, 0xC004841C, 0xC004841D, 0xC0049007, 0xC004841E, 0xC0049011); }
     }
 
     #endregion Return codes
