@@ -36,8 +36,10 @@ constexpr uint32_t RET_MODPOS_TCP_NO_PLANE_OBJ = 0xC004A806;
 constexpr uint32_t RET_MODULE_ERROR = 0xC004FFFE;   // the generic failure
 inline bool IsError(uint32_t s) { return (s & 0x80000000u) != 0; }
 
-// Build results carried as Status of the BuildCount event (ReturnCodeRobAPI.ERR_TP_BUILD_*).
+// Build results (BuildStatusType), and the codes the BuildCount event carries for them as its Status
+// (ReturnCodeRobAPI.ERR_TP_BUILD_OK, _SYN_ERRORS, _SEM_ERRORS).
 constexpr int32_t BUILD_OK = 0, BUILD_SYN_ERRORS = 1, BUILD_SEM_ERRORS = 2;
+constexpr uint32_t BUILD_EVENT_STATUS[] = {0x00048100, 0xC0048101, 0xC0048102};
 
 // ---- managed enum values crossing the boundary ----
 enum TaskType : int32_t { TaskNormal = 0, TaskStatic = 1, TaskSemiStatic = 2 };
@@ -226,7 +228,7 @@ void EvChangeCountModule(Task& t, Module& m, int32_t prevCC, const TextRange* pr
                          const TextRange* newExt);
 void EvChangeCountStruc(Task& t);                   // LoadModule / DeleteModule
 void EvChangeCountProg(Task& t);                    // LoadProgram / UnloadProgram
-void EvBuildCount(Task& t);                         // Status = t.buildStatus
+void EvBuildCount(Task& t);                         // Status = BUILD_EVENT_STATUS[t.buildStatus]
 void EvPPPosition(Task& t);                         // PP, plus MotionPP for motion tasks
 void EvTaskExecutionState(Task& t);
 void EvExecStateChange2();

@@ -102,7 +102,8 @@ void EvChangeCountProg(Task& t) {
 }
 
 void EvBuildCount(Task& t) {
-  RaiseEvent(TaskUrl(t), "BuildCount", "", "-Build " + std::to_string(t.buildStatus), t.buildStatus);
+  RaiseEvent(TaskUrl(t), "BuildCount", "", "-Build " + std::to_string(t.buildStatus),
+             int32_t(BUILD_EVENT_STATUS[t.buildStatus]));
 }
 
 static std::string PointerData(const Task& t, const Pointer& p, bool withType) {
