@@ -128,6 +128,10 @@ uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis,
     return RET_NOT_FOUND;
   }
   Module* target = tg.declModule;
+  if (target->readOnly || (target->attributes & (AttrReadOnly | AttrViewOnly | AttrEncoded))) {
+    if (err) *err = "Module " + target->name + " is read-only";
+    return RET_MODULE_ERROR;
+  }
   TextRange vr = ToTR(tg.valueRange);
   std::string old = GetRange(target->text, vr);
   if (!target->originals.count(tg.key)) target->originals[tg.key] = old;
