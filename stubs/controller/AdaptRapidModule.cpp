@@ -128,10 +128,10 @@ uint32_t Edit(int32_t client, rc::Task& t, rc::Module& m, int32_t mode, int32_t 
 }
 
 // ---- objects at a position ----
-struct Obj { rapid::Range range; int type = 0, expType = 0; std::string dataType; int index = 0, length = 0; };
+struct Obj { rapid::Range range; int type = 0, expType = 0; std::string dataType, name; int index = 0, length = 0; };
 Obj FromNode(const rapid::Node* n) {
   Obj o;
-  o.range = n->range; o.type = n->type; o.expType = n->expType; o.dataType = n->dataType;
+  o.range = n->range; o.type = n->type; o.expType = n->expType; o.dataType = n->dataType; o.name = n->name;
   rapid::ListPos lp = rapid::listOf(n);
   if (lp.list) { o.index = lp.index; o.length = lp.length; }
   return o;
@@ -542,6 +542,11 @@ EXPORT uint32_t GetRapidObject(int32_t client, int32_t row, int32_t col, int32_t
   Obj o;
   if (!ObjectAt(pm, MakePos(row, col), objectDest, o))
     return rc::Fail(client, RET_NOT_FOUND, "No object at " + std::to_string(row) + "," + std::to_string(col));
+  if (o.type == rapid::OT_DataRef && o.expType != rapid::ET_Component) {   // the declared type, from the symbol tables
+    ScopeHold h;
+    BuildScope(*x.m, h);
+    if (h.self) o.dataType = rapid::symbolDataType(h.scope, *h.self, rapid::routineAt(pm, {o.range.sr, o.range.sc}), o.name);
+  }
   *sl = o.range.sr; *sc = o.range.sc; *el = o.range.er; *ec = o.range.ec;
   *type = o.type;
   *expType = o.expType;

@@ -49,7 +49,7 @@ struct Node {
     Range part[10];             // GetObjectChildren slots P1..P10 in the §4 table order (absent = 0,0,0,0)
     std::string name;           // declared name; called routine (ProcCall); label; FOR variable; \Name of opt. arg
     std::string dataType;       // declared/returned/parameter/component type; for expressions the known type or ""
-    std::string text;           // source text of the node when short (expressions, arguments, init values)
+    std::string text;           // source text of the node when short (whole expressions, arguments, init values)
     int expType = ET_None;      // ObjectExpType, for expression nodes and arguments
     bool local = false, taskPers = false;  // LOCAL / TASK prefixes
     std::vector<int> dims;      // array sizes of a declaration (-1 = '*' conformant), empty = scalar
@@ -64,7 +64,7 @@ struct Node {
     std::vector<Node*> typeDecls, dataDecls, paramDecls, routineDecls;  // 5..8 (record components in dataDecls)
     std::vector<Node*> elseifs, elseStmts, cases;   // IF: ELSEIF parts, ELSE list; TEST: CASE parts, DEFAULT list
     std::vector<Node*> args;        // ProcCall: ReqArg/OptArg nodes; OptParam: its AltParam alternatives
-    std::vector<Node*> exprs;       // expression children (conditions, FOR from/to/step, argument values, init value)
+    std::vector<Node*> exprs;       // expression children (conditions, FOR from/to/step, argument values, init value; operands)
     bool isStatement() const;       // one of the statement ObjTypes (13..29 minus parts)
     bool isRoutine() const { return type == OT_ProcDecl || type == OT_FuncDecl || type == OT_TrapDecl; }
     bool isData() const { return type == OT_ConstDecl || type == OT_VarDecl || type == OT_PersDecl; }

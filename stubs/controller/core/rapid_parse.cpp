@@ -75,8 +75,6 @@ const std::set<std::string> kEnders = {"ENDIF", "ELSE", "ELSEIF", "ENDWHILE", "E
 const std::set<std::string> kTopLevel = {"LOCAL", "TASK", "RECORD", "ALIAS", "VAR", "PERS", "CONST", "PROC", "FUNC",
     "TRAP", "ENDMODULE"};
 
-struct Kind { int ot = OT_Expression, et = ET_Expression; std::string dt; };
-
 struct Parser {
     const std::string& src;
     std::vector<Tok> t;
@@ -122,90 +120,102 @@ struct Parser {
     }
 
     // ---------- expressions ----------
-    Kind primary() {
-        Kind k;
+    // Each operand is an object of its own: a parser function adds the node of what it read under
+    // parent and returns it (nullptr: nothing read); the nodes added since mark become its children.
+    Node* make(Node* parent, int ot, int et, const std::string& dt, size_t s, size_t mark) {
+        if (i == s) return nullptr;
+        Node* n = add(parent, ot);
+        n->expType = et; n->dataType = dt;
+        finish(n, s);
+        if (ot == OT_DataRef) n->name = t[s].s;
+        for (size_t k = mark; k + 1 < parent->owned.size(); k++) {
+            parent->owned[k]->parent = n;
+            n->exprs.push_back(parent->owned[k].get());
+            n->owned.push_back(std::move(parent->owned[k]));
+        }
+        parent->owned.erase(parent->owned.begin() + mark, parent->owned.end() - 1);
+        return n;
+    }
+    Node* primary(Node* p) {
+        size_t s = i, mark = p->owned.size();
         const Tok& c = cur();
-        if (c.k == T_NUM) { i++; k.ot = OT_Literal; k.et = ET_Literal; k.dt = "num"; return k; }
-        if (c.k == T_STR) { i++; k.ot = OT_Literal; k.et = ET_Literal; k.dt = "string"; return k; }
-        if (c.k == T_PH) { i++; k.ot = 1; k.et = ET_None; return k; }
-        if (c.k == T_ID && (c.u == "TRUE" || c.u == "FALSE")) { i++; k.ot = OT_Literal; k.et = ET_Literal; k.dt = "bool"; return k; }
-        if (op("(")) { i++; expr(); expectOp(")"); return k; }
+        if (c.k == T_NUM) { i++; return make(p, OT_Literal, ET_Literal, "num", s, mark); }
+        if (c.k == T_STR) { i++; return make(p, OT_Literal, ET_Literal, "string", s, mark); }
+        if (c.k == T_PH) { i++; return make(p, 1, ET_None, "", s, mark); }
+        if (c.k == T_ID && (c.u == "TRUE" || c.u == "FALSE")) { i++; return make(p, OT_Literal, ET_Literal, "bool", s, mark); }
+        if (op("(")) { i++; expr(p); expectOp(")"); return make(p, OT_Expression, ET_Expression, "", s, mark); }
         if (op("[")) {
             i++;
             bool lit = true;
-            if (!op("]")) do { Kind e = expr(); lit = lit && e.ot == OT_Literal; } while (op(",") && (i++, true));
+            if (!op("]")) do { Node* e = expr(p); lit = lit && e && e->type == OT_Literal; } while (op(",") && (i++, true));
             expectOp("]");
-            k.ot = lit ? OT_Literal : OT_Expression; k.et = lit ? ET_LiteralAggregate : ET_Aggregate;
-            return k;
+            return make(p, lit ? OT_Literal : OT_Expression, lit ? ET_LiteralAggregate : ET_Aggregate, "", s, mark);
         }
         if (c.k == T_ID && !ender()) {
             i++;
             if (op("(")) {
                 i++;
                 if (!op(")")) for (;;) {
-                    if (op("\\")) { i++; ident(nullptr, -1, nullptr); if (op(":=")) { i++; expr(); } }
-                    else expr();
+                    if (op("\\")) { i++; ident(nullptr, -1, nullptr); if (op(":=")) { i++; expr(p); } }
+                    else expr(p);
                     if (op(",")) { i++; continue; }
                     if (op("\\")) continue;
                     break;
                 }
                 expectOp(")");
-                k.et = ET_Function;
-                return k;
+                return make(p, OT_Expression, ET_Function, "", s, mark);
             }
-            k.ot = OT_DataRef; k.et = ET_Entire;
-            postfix(k);
-            return k;
+            int et = postfix(p);
+            return make(p, OT_DataRef, et, "", s, mark);
         }
         err("expression expected");
-        k.ot = OT_Expression; k.et = ET_None;
-        return k;
+        return nullptr;
     }
-    void postfix(Kind& k) {
+    int postfix(Node* p) {
+        int et = ET_Entire;
         for (;;) {
-            if (op(".")) { i++; ident(nullptr, -1, nullptr); k.et = ET_Component; }
-            else if (op("{")) { i++; do expr(); while (op(",") && (i++, true)); expectOp("}"); k.et = ET_Element; }
+            if (op(".")) { i++; ident(nullptr, -1, nullptr); et = ET_Component; }
+            else if (op("{")) { i++; do expr(p); while (op(",") && (i++, true)); expectOp("}"); et = ET_Element; }
             else break;
         }
+        return et;
     }
-    Kind unary() {
+    Node* unary(Node* p) {
+        size_t s = i, mark = p->owned.size();
         if (op("-") || op("+")) {
             i++;
-            Kind k = unary();
-            if (k.ot == OT_Literal && k.dt == "num") return k;
-            return Kind{OT_Expression, ET_Expression, "num"};
+            Node* n = unary(p);
+            if (n && n->type == OT_Literal && n->dataType == "num") { finish(n, s); return n; }
+            return make(p, OT_Expression, ET_Expression, "num", s, mark);
         }
-        if (kw("NOT")) { i++; unary(); return Kind{OT_Expression, ET_Expression, "bool"}; }
-        return primary();
+        if (kw("NOT")) { i++; unary(p); return make(p, OT_Expression, ET_Expression, "bool", s, mark); }
+        return primary(p);
     }
-    Kind binary(int level) {
+    Node* binary(Node* p, int level) {
         static const std::vector<std::vector<std::string>> ops = {
             {"OR", "XOR"}, {"AND"}, {"<", "<=", "=", ">", ">=", "<>"}, {"+", "-"}, {"*", "/", "DIV", "MOD"}};
-        if (level == 5) return unary();
-        Kind k = binary(level + 1);
+        if (level == 5) return unary(p);
+        size_t s = i, mark = p->owned.size();
+        Node* k = binary(p, level + 1);
         for (;;) {
             const Tok& c = cur();
             bool hit = false;
             for (auto& o : ops[level]) if ((c.k == T_OP && c.s == o) || (c.k == T_ID && c.u == o)) hit = true;
             if (!hit) break;
             i++;
-            Kind r = binary(level + 1);
-            std::string dt = level <= 2 ? "bool" : (k.dt == r.dt ? k.dt : "");
-            k = Kind{OT_Expression, ET_Expression, dt};
+            Node* r = binary(p, level + 1);
+            std::string dt = level <= 2 ? "bool" : (k && r && k->dataType == r->dataType ? k->dataType : "");
+            k = make(p, OT_Expression, ET_Expression, dt, s, mark);
         }
         return k;
     }
-    Kind expr() { return binary(0); }
+    Node* expr(Node* p) { return binary(p, 0); }
     // parses an expression and records it as a child node of parent
     Node* exprNode(Node* parent) {
         size_t s = i;
-        Kind k = expr();
-        if (i == s) return nullptr;
-        Node* n = add(parent, k.ot);
-        n->expType = k.et; n->dataType = k.dt;
-        finish(n, s);
+        Node* n = expr(parent);
+        if (!n) return nullptr;
         n->text = src.substr(t[s].b, t[i - 1].e - t[s].b);
-        if (k.ot == OT_DataRef) n->name = t[s].s;
         parent->exprs.push_back(n);
         return n;
     }
@@ -236,7 +246,7 @@ struct Parser {
         do {
             if (op("*")) { d.push_back(-1); i++; }
             else if (decl && cur().k == T_NUM) { d.push_back(std::atoi(cur().s.c_str())); i++; }
-            else { expr(); d.push_back(0); }
+            else { expr(n); d.push_back(0); }
         } while (op(",") && (i++, true));
         expectOp("}");
         n->part[slot] = rg(s, i - 1);
