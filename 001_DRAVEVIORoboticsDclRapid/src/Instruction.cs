@@ -10,7 +10,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 	public class Instruction
 	{
 		// DATA
-		private static	InstructionInfo _instrInfo;
+		private InstructionInfo _instrInfo;
 		/// <summary>
 		/// Set by GetInstructionInfo to the position of the name of the call being read.
 		/// </summary>
@@ -34,8 +34,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 								 Module		module )
 		{
 			_module = null;
-			// The instruction info is static, so building any Instruction replaces the one seen by
-			// every other instance.
 			_instrInfo = null;
 			_instrInfo = null;
 
@@ -43,7 +41,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			{
 				_module = module;
 				_instrInfo = new InstructionInfo();
-				// GetInstructionInfo fills the static field in place and returns that same object.
+				// GetInstructionInfo fills this instance's field in place and returns that same object.
 				_instrInfo = GetInstructionInfo( url, textPos );
 			}
 
@@ -542,7 +540,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		public InstructionInfo Info
 		{
 			get{return _instrInfo;}
-			// Setting this replaces the static info used by every Instruction.
+			// Setting this replaces the info of this Instruction only.
 			set{_instrInfo = value;}
 		}
 
