@@ -2619,7 +2619,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
                 // check that first char is letter an rest is a[a-Z", "0-9,"_"] 
                 // in order to fullfill Rapid identifier rules
-                Match match = Regex.Match(name, "[a-zA-Z]+\\w*");
+                Match match = Regex.Match(name, "[a-zA-Z][a-zA-Z0-9_]*");
 
                 if (match.Value != name)
                 {
