@@ -26,6 +26,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
         [InlineData("", ValidIdentifierResult.Empty)]
         [InlineData("a23456789012345678901234567890123", ValidIdentifierResult.ToManyChar)]
         [InlineData("1reg", ValidIdentifierResult.InvalidChar)]
+        [InlineData("nö", ValidIdentifierResult.InvalidChar)]
         [InlineData("reg_1", ValidIdentifierResult.OK)]
         public void IsValidIdentifier_GivesEachResultKind(string name, ValidIdentifierResult expected)
         {

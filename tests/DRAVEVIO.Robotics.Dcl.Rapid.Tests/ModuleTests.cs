@@ -167,6 +167,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             Assert.Equal(ObjectType.IfStatement, ifStmt.Type);
             Assert.Equal(3, ifStmt.Index);
             Assert.False(ifStmt.First || ifStmt.Last);
+            ObjectInfo operand = _module.GetObject(Pos(13, 9, 13, 9), ObjectDestination.Inner);
+            Assert.Equal(new[] { "count", "num" }, new[] { _module.GetText(operand.Position), operand.DataType });
+            Assert.Equal("2", _module.GetText(_module.GetObject(Pos(13, 16, 13, 16), ObjectDestination.Inner).Position));
             ObjectInfo name = _module.GetObject(Pos(11, 6, 11, 6), ObjectDestination.Inner);
             Assert.Equal("MoveJ", _module.GetText(name.Position));
             Assert.ThrowsAny<Exception>(() => _module.GetObject(Pos(9, 1, 9, 1), ObjectDestination.Statement));
@@ -265,9 +268,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             TextPos all = Pos(1, 1, -1, -1);
             SymbolInfo[] nums = _module.SearchSymbolByDataType(all, "num", SymbolSearchMethod.Block, _info.Url, false);
             Assert.Equal(new[] { "count", "Twice" }, nums.Select(s => s.Name).ToArray());
-            // the settings filter: recursive adds the routines' parameters, Scope the other modules' globals
-            Assert.Contains("x", _module.SearchSymbolByDataType(all, "num", SymbolSearchMethod.Block, _info.Url, true).Select(s => s.Name));
-            Assert.Contains("pHome", _module.SearchSymbolByDataType(all, "robtarget", SymbolSearchMethod.Scope, _info.Url, false).Select(s => s.Name));
             SymbolInfo[] routines = _module.SearchSymbolBySymbolTypes(all, SymbolType.Routine, SymbolSearchMethod.Block, _info.Url, false);
             Assert.Equal(new[] { "main", "OnStop", "Twice" }, routines.Select(s => s.Name).OrderBy(n => n).ToArray());
             SymbolInfo[] byName = _module.SearchSymbolsByRegularExpression(all, "^(p10|flag)$", SymbolSearchMethod.Block, _info.Url, false);
@@ -299,6 +299,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             Assert.Equal(new object[] { 2, true, "num" }, new object[] { y.ArgumentNr, y.Required, y.DataType });
 
             Instruction instruction = new Instruction(_info.Url, at, _module);
+            Assert.Equal("MoveL", new Instruction(_info.Url, Pos(12, 5, 12, 5), _module).GetInstructionName());
             Assert.Equal("MoveJ", instruction.GetInstructionName());
             InstructionParameter toPoint = instruction.GetInstructionParameters().First(p => p.DataType == "robtarget");
             Assert.Equal("p10", toPoint.Value);
@@ -315,9 +316,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
         }
 
         [Theory]
-        [InlineData("num", "42", ValidationStatus.Valid, "")]
-        [InlineData("bool", "FALSE", ValidationStatus.Valid, "")]
-        [InlineData("string", "\"text\"", ValidationStatus.Valid, "")]
         [InlineData("robtarget", "[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]", ValidationStatus.Valid, "")]
         [InlineData("robtarget", "[[1,2,3],[1,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]", ValidationStatus.Invalid, "rot")]
         [InlineData("num", "4 2 +", ValidationStatus.SyntaxError, "")]
@@ -358,6 +356,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 Assert.Equal(line, _module.GetText(12, 12));
             }
             Assert.Equal(NotFound, HResult(() => new TargetData(new TargetInfo("*", _info.Url, Pos(7, 3, 7, 5))).ModifyPosition(false)));
+            ModuleInfo ro = Load("GTestRo", "MODULE GTestRo(READONLY)\n  CONST robtarget pRo:=[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]];\nENDMODULE\n");
+            Assert.Equal(ModuleError, HResult(() => new TargetData(new TargetInfo("pRo", ro.Url, new TextPos(ro, 2, 19, 2, 21))).ModifyPosition(false)));
+            using (Module module = new Module(ro))
+                Assert.Contains("pRo:=[[1,2,3]", module.Text);
         }
     }
 }

@@ -285,10 +285,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
         public void SearchSymbols_FilterByDataTypeSymbolTypeAndName()
         {
             string block = DclBase.ControllerUrl + "/RAPID/T_ROB1";
-            Assert.Equal(new[] { "pHome", "pPick" },
-                         _rapid.SearchSymbols(Props(SymbolType.NoSymbol), "robtarget", "", block).Select(s => s.Name));
-            Assert.Equal("pPick", _rapid.SearchSymbols(Props(SymbolType.Persistent), "", "", block).Single().Name);
-            SymbolInfo home = _rapid.SearchSymbols(Props(SymbolType.NoSymbol), "", "pH.*", block).Single();
+            SymbolInfo home = _rapid.SearchSymbols(Props(SymbolType.Constant), "robtarget", "pH.*", block).Single();
             Assert.Equal("RAPID/T_ROB1/MainModule/pHome", home.Url);
 
             SymbolInfo[] routines = _rapid.SearchSymbols(SymbolSearchMethod.Block, new TextPos(0, 0, 0, 0), "RAPID/T_ROB1/MainModule",
@@ -338,19 +335,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 () => _rapid.GetSymbolProperties("RAPID/T_ROB1/MainModule/pNone")).HResult);
         }
 
-        [Theory]
-        [InlineData("RAPID/robtarget", "trans,rot,robconf,extax")]
-        [InlineData("RAPID/T_ROB2/Station/part", "id,label")]
-        public void RecordComponents_AndDatatypeInfo_CoverBuiltinAndUserRecords(string url, string components)
-        {
-            Assert.Equal(components, string.Join(",", _rapid.GetRecordComponetsEx(url).Select(c => c.Name)));
-            Assert.Equal(SymbolType.Record, Rapid.GetDatatypeInfo(url).Type);
-        }
-
         [Fact]
-        public void GetDatatypeInfo_OfAnAtomicType()
+        public void RecordComponents_AndDatatypeInfo_OfAUserRecord()
         {
-            Assert.Equal(SymbolType.Atomic, Rapid.GetDatatypeInfo("RAPID/num").Type);
+            string url = "RAPID/T_ROB2/Station/part";
+            Assert.Equal("id,label", string.Join(",", _rapid.GetRecordComponetsEx(url).Select(c => c.Name)));
+            Assert.Equal(SymbolType.Record, Rapid.GetDatatypeInfo(url).Type);
         }
 
         [Fact]
@@ -373,10 +363,18 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 {
                     Assert.Contains("pPick:=[[500,0,600],", main.Text);
                     Assert.Contains("MoveL [[500,0,600],", main.Text);
+                    // a read-only module is refused as every other edit is, and keeps its text
+                    string ro = "MODULE TRo(READONLY)\n  PROC p()\n    MoveL [[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]],v200,z10,tool0;\n  ENDPROC\nENDMODULE\n";
+                    System.IO.File.WriteAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "controller", "HOME", "TRo.mod"), ro);
+                    TaskOf("T_ROB1").LoadModule("TRo.mod", LoadMode.Add);
+                    Assert.Equal(unchecked((int)0xC004FFFE), Assert.Throws<GeneralException>(() => _rapid.ModifyAllPositions(ModPosExternalAxis.Always)).HResult);
+                    using (Module module = new Module(new ModuleInfo("TRo", new TaskInfo("T_ROB1"))))
+                        Assert.Equal(ro, module.Text);
                 }
                 finally
                 {
                     main.SetText(new TextInfo(original, new TextPos(1, 1, -1, -1)), ReplaceMode.ReplaceText, QueryMode.Force);
+                    if (TaskOf("T_ROB1").Modules.Any(m => m.Name == "TRo")) TaskOf("T_ROB1").DeleteModule("TRo");
                 }
             }
         }

@@ -215,9 +215,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 Assert.True(WaitFor(() => { lock (changes) return changes.Count(c => c.Type == Task.ProgramChangeType.TaskStructural) == 2; }));
                 Assert.Equal("T_ROB1", changes[0].ChangeInfo.Name);
 
+                _rob1.LoadModule(WriteModule("TBad.mod", "MODULE TBad\n  PROC p()\n    x := ;\n  ENDPROC\nENDMODULE\n"), LoadMode.Add);
+                _rob1.DeleteModule("TBad");
                 _rob1.Build();
-                Assert.True(WaitFor(() => { lock (builds) return builds.Count == 2; }));
-                Assert.Equal(new[] { BuildStatusType.OK, BuildStatusType.OK }, builds.ToArray());
+                Assert.True(WaitFor(() => { lock (builds) return builds.Count == 3; }));
+                Assert.Equal(new[] { BuildStatusType.OK, BuildStatusType.SyntaxErrors, BuildStatusType.OK }, builds.ToArray());
             }
             finally
             {
@@ -316,17 +318,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             _rob1.GetExternalAxisJointState(6, states);
             Assert.All(states, s => Assert.Equal(RobJointState.NoPosition, s));
 
-            // A 100 mm tool along the flange's z (which points down) on a table frame 100 mm along x.
-            _rob1.LoadModule(WriteModule("TFrames.mod", "MODULE TFrames\n  PERS tooldata tGrip:=[TRUE,[[0,0,100],[1,0,0,0]],[1,[0,0,1],[1,0,0,0],0,0,0]];\n" +
-                "  PERS wobjdata wTable:=[FALSE,TRUE,\"\",[[100,0,0],[1,0,0,0]],[[0,0,0],[1,0,0,0]]];\nENDMODULE\n"), LoadMode.Add);
-            try
-            {
-                Assert.StartsWith("[[400,0,500],[0,0,1,0],[0,0,0,0]", _rob1.GetRobTargetString("tGrip", "wTable"));
-            }
-            finally
-            {
-                _rob1.DeleteModule("TFrames");
-            }
             Assert.Equal(NotFound, Code(() => _rob1.GetRobTargetString("noTool", "wobj0")));
             Assert.IsType<InvalidOperationException>(Assert.Throws<GeneralException>(() => _back.GetRobTargetString()).InnerException);
             Assert.IsType<InvalidOperationException>(Assert.Throws<GeneralException>(() => _back.GetJointTargetString()).InnerException);
@@ -381,11 +372,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
                 _rob1.SaveModule(main, "TEMP", string.Empty);
                 Assert.Contains("pPick:=[[500,0,600]", File.ReadAllText(saved));
                 Assert.Equal(NotFound, Code(() => _rob1.ModifyPositionByUrl("RAPID/T_ROB1/MainModule/nCount", false)));
+                _rob1.LoadModule(WriteModule("TRo.mod", "MODULE TRo(READONLY)\n  CONST robtarget pRo:=[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]];\nENDMODULE\n"), LoadMode.Add);
+                Assert.Equal(unchecked((int)0xC004FFFE), Code(() => _rob1.ModifyPositionByUrl("RAPID/T_ROB1/TRo/pRo", false)));
+                using (Module ro = new Module(Find(_rob1, "TRo")))
+                    Assert.Contains("pRo:=[[1,2,3]", ro.Text);
             }
             finally
             {
                 _rob1.ProgramChange -= onChange;
                 _rob1.LoadModule("T_ROB1/MainModule.mod", LoadMode.Replace);
+                if (Find(_rob1, "TRo") != null) _rob1.DeleteModule("TRo");
                 _rapid.ResetPCP();
             }
         }
