@@ -105,7 +105,7 @@ void FollowHeader(rc::Task& t, rc::Module& m, rc::Client* c) {
 // and raises ChangeCount -Type module with the extents.
 uint32_t Edit(int32_t client, rc::Task& t, rc::Module& m, int32_t mode, int32_t query, const rapid::Range& r,
               const std::string& textIn, rc::Client* c = nullptr) {
-  if (m.readOnly || (m.attributes & (rc::AttrReadOnly | rc::AttrViewOnly | rc::AttrEncoded)))
+  if (m.Locked())
     return rc::Fail(client, RET_MODULE_ERROR, "Module " + m.name + " is read-only");
   if (mode < 0 || mode > 2) return rc::Fail(client, RET_MODULE_ERROR, "Unknown replace mode");
   std::string s = rapid::normalizeNewlines(textIn);

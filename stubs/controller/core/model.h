@@ -101,6 +101,8 @@ struct Module {
   std::map<std::string, std::string> originals;     // ModPos: key (symbol or "row,col") -> original literal
   std::shared_ptr<rapid::Module> parsed;            // cache of Parsed(); use Parsed(m), not this
   std::string parsedText;
+  // No edit (text, ModPos) may change a read-only, view-only or encoded module.
+  bool Locked() const { return readOnly || (attributes & (AttrReadOnly | AttrViewOnly | AttrEncoded)); }
 };
 
 struct MechUnit { std::string name; int32_t type = MechNone; };

@@ -128,7 +128,7 @@ uint32_t ModifyPosition(Task& t, Module& m, const TextRange& r, int32_t extAxis,
     return RET_NOT_FOUND;
   }
   Module* target = tg.declModule;
-  if (target->readOnly || (target->attributes & (AttrReadOnly | AttrViewOnly | AttrEncoded))) {
+  if (target->Locked()) {
     if (err) *err = "Module " + target->name + " is read-only";
     return RET_MODULE_ERROR;
   }
