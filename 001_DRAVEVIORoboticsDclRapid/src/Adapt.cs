@@ -102,10 +102,9 @@ internal abstract class Adapt
 
 	public static bool IsError(int status)
 	{
-		// Shifting a negative int right keeps the sign, so the result is -1, never 1, and this
-		// overload never reports an error. It does not agree with the uint overload for the same
-		// bits.
-		return status >> 31 == 1;
+		// The same top bit as the uint overload; the shift is unsigned, so a negative status is an
+		// error.
+		return (uint)status >> 31 == 1;
 	}
 
 	public static bool Succeeded(uint status)
