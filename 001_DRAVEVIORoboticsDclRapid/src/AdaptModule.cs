@@ -217,7 +217,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             out IntPtr refSymbol,
             ref int count, ref int size);
 
-        [DllImport("AdaptRapidModule.dll", EntryPoint = "SearchSymbolsBySymbolTypes")]
+        [DllImport("AdaptRapidModule.dll", EntryPoint = "SearchSymbolsBySymbolTypes", CharSet=CharSet.Unicode)]
         static extern uint AdaptModuleSearchSymbolsBySymbolTypes(int client,
             ref SearchPropertiesLimited p,
             string blockUrl, int symbolType, 

@@ -726,10 +726,9 @@ EXPORT uint32_t SearchSymbolsByDataType(int32_t client, SearchPropertiesLimited*
   return Search(client, p, rc::ToUtf8(blockUrl), rc::ToUtf8(dataType), "", p ? p->types : 0, syms, count, size);
 }
 
-// blockUrl is the one UTF-8 string of the API (imported without a CharSet).
-EXPORT uint32_t SearchSymbolsBySymbolTypes(int32_t client, SearchPropertiesLimited* p, const char* blockUrl,
+EXPORT uint32_t SearchSymbolsBySymbolTypes(int32_t client, SearchPropertiesLimited* p, const char16_t* blockUrl,
                                            int32_t symbolType, SymbolObject** syms, int32_t* count, int32_t* size) {
-  return Search(client, p, blockUrl ? blockUrl : "", "", "", symbolType, syms, count, size);
+  return Search(client, p, rc::ToUtf8(blockUrl), "", "", symbolType, syms, count, size);
 }
 
 EXPORT uint32_t SearchSymbolsByRegularExpression(int32_t client, SearchPropertiesLimited* p, const char16_t* blockUrl,
