@@ -1557,12 +1557,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             valPosObj.startLine, valPosObj.startCol,
                             valPosObj.endLine,valPosObj.endCol);
 
-                        // Both structs are released only after their fields have been copied into
-                        // managed TextPos objects.
-                        AdaptFreePositionArray(refDeclPos, 0);
-                        AdaptFreePositionArray(refValPos, 0);
-
                     }
+                    // Each struct that came back is released, after its fields have been copied
+                    // into managed TextPos objects.
+                    if(refDeclPos != IntPtr.Zero) AdaptFreePositionArray(refDeclPos, 0);
+                    if(refValPos != IntPtr.Zero) AdaptFreePositionArray(refValPos, 0);
                     return;
                 }
 
