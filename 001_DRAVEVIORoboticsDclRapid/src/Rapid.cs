@@ -2464,8 +2464,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 // Full controller URLs are trimmed to start at "RAPID". Relative URLs pass through
                 // unchanged. Example: a URL containing the controller URL followed by
-                // "/RAPID/T_ROB1/Module1" becomes "RAPID/T_ROB1/Module1".
-                if (blockUrl.IndexOf(ControllerUrl) != -1)
+                // "/RAPID/T_ROB1/Module1" becomes "RAPID/T_ROB1/Module1". A null URL passes through
+                // and searches all blocks.
+                if (blockUrl != null && blockUrl.IndexOf(ControllerUrl) != -1)
                 {
                     int idx = blockUrl.IndexOf("RAPID");
                     if (idx != -1)
@@ -2578,7 +2579,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // Matching ignores case, because the input is upper-cased before the exact-string
                 // compare. A linear scan is used, so the sort order of the list is not relied on
                 // here.
-                word = word.ToUpper();
+                word = word.ToUpperInvariant();
 
                 int len = RESERVED_WORDS.Length;
                 for (int i = 0; i < len; i++)
