@@ -48,9 +48,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					throw new ArgumentNullException(" copierID cannot be null! "); 
 				}
 				module.CopyToBuffer(range);
-				// The timestamp is local time as text at default precision, so two copies by the
-				// same copier in the same second produce equal CopyIDs.
-				_copier = new CopyID(copierID, DateTime.Now.ToString());
+				// The timestamp is local time as round-trip text with fractions of a second, so two
+				// copies by the same copier in the same second still produce different CopyIDs.
+				_copier = new CopyID(copierID, DateTime.Now.ToString("o"));
 			}
 			catch (GeneralException gex) 
 			{
@@ -133,7 +133,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				CopyID copyID = ID as CopyID;
 				// Both the copier and the copy time must match, so an ID from an earlier copy is
 				// rejected even for the same copier.
-				return (_copier.ID.Equals(copyID.ID) && _copier.LatestCopyTime == copyID.LatestCopyTime);
+				return (_copier != null && _copier.ID.Equals(copyID.ID) && _copier.LatestCopyTime == copyID.LatestCopyTime);
 			}
 			catch (GeneralException gex) 
 			{
