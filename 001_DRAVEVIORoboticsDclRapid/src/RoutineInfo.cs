@@ -80,8 +80,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     int nFirstSlash = url.IndexOf( '/', 1 );
                     string sRootUrl = url.Substring( 0, nFirstSlash + 1 );
-                    // Replace removes every occurrence of the prefix, not only the leading one.
-                    url = url.Replace(sRootUrl, string.Empty);
+                    url = url.Substring(sRootUrl.Length);
                     if (Rapid.CheckRelativeUrlLevel(url, 3) == false)
                     {
                         throw new ArgumentOutOfRangeException("Specified Url is invalid");
