@@ -2360,13 +2360,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // tick comes from the event message.
                     PCPArgs mpArgs = new PCPArgs(new TextPos(moduleInfo, stRow, stCol,
                         endRow, endCol), routineInfo, RobExecutionType.None, eventMsg.Time, eventMsg.Tick);
-                    if (_motionPPHandler != null) { _motionPPHandler(this, mpArgs); }
+                    _motionPPHandler?.Invoke(this, mpArgs);
                 }
                 else
                 {
                     // ports timeouted or task deactivated
                     PCPArgs mpArgs = new PCPArgs(null, null, RobExecutionType.None, eventMsg.Time);
-                    _motionPPHandler(this, mpArgs);
+                    _motionPPHandler?.Invoke(this, mpArgs);
                 }
             }
             catch (GeneralException ex)
@@ -2388,7 +2388,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 ExecutionState execState;
                 AdaptTask.UnpackExecutionState(_taskClient, eventMsg.Data, out execState);
                 ExecutionStateArgs execStateArgs = new ExecutionStateArgs(execState, eventMsg.Time);
-                _execStateHandler(this, execStateArgs);
+                _execStateHandler?.Invoke(this, execStateArgs);
             }
             catch (GeneralException ex)
             {
