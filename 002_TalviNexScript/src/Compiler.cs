@@ -12,7 +12,7 @@ using System.Reflection;
 
 namespace TalviNex.Script
 {
-    public class Compiler
+    public class Compiler : IDisposable
     {
         private bool debuggingEnabled;
         private CodeDomProvider provider = new Microsoft.CSharp.CSharpCodeProvider();
@@ -24,10 +24,15 @@ namespace TalviNex.Script
         public Compiler()
         {
 
-            // Each Compiler instance adds its own handler to the current AppDomain. The handler is
-            // never removed here.
+            // Each Compiler instance adds its own handler to the current AppDomain. Dispose removes
+            // it.
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(this.OnAssemblyResolve);
 
+        }
+
+        public void Dispose()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(this.OnAssemblyResolve);
         }
 
         /// <summary>
@@ -249,6 +254,7 @@ namespace TalviNex.Script
                     Trace.WriteLine("End script errors:----------------------");
 
                     var result = dialog.ShowDialog();
+                    dialog.Dispose();
                     if (DialogResult.Abort == result)
                     {
                         throw (new Exception("Script compile failed."));
