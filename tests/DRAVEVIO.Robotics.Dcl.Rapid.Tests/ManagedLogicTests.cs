@@ -22,6 +22,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             Assert.Equal(reserved, Rapid.IsReservedWord(word));
         }
 
+        [Fact]
+        public void IsError_IntStatusWithTheTopBitIsAnError()
+        {
+            Assert.True(Adapt.IsError(unchecked((int)0xC0049000)));
+            Assert.False(Adapt.IsError(0));
+        }
+
         [Theory]
         [InlineData("", ValidIdentifierResult.Empty)]
         [InlineData("a23456789012345678901234567890123", ValidIdentifierResult.ToManyChar)]

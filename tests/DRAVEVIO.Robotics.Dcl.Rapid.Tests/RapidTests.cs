@@ -128,6 +128,27 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
         }
 
         [Fact]
+        public void ExecutionCycleChanged_AloneReportsTheNewCycle()
+        {
+            ExecutionCycle before = _rapid.ExecutionCycle;
+            using (ManualResetEvent once = new ManualResetEvent(false))
+            {
+                Rapid.ExecutionCycleEventHandler onCycle = (s, e) => { if (e.Cycle == ExecutionCycle.ONCE) once.Set(); };
+                _rapid.ExecutionCycleChanged += onCycle;
+                try
+                {
+                    _rapid.ExecutionCycle = ExecutionCycle.ONCE;
+                    Assert.True(once.WaitOne(5000));
+                }
+                finally
+                {
+                    _rapid.ExecutionCycleChanged -= onCycle;
+                    _rapid.ExecutionCycle = before;
+                }
+            }
+        }
+
+        [Fact]
         public void Start_WithABadEntryPoint_GivesIllegalEntryPoint()
         {
             Task task = TaskOf("T_ROB2");
@@ -299,6 +320,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
             SearchPropertiesLimited props = Props(SymbolType.Variable | SymbolType.Persistent | SymbolType.Constant);
             int count = _rapid.SearchSymbolsNOfItems(props, "", "RAPID");
             Assert.Equal(_rapid.SearchSymbols(props, "", "", "RAPID").Length, count);
+            Assert.Equal(count, _rapid.SearchSymbols(props, "", "", null).Length);   // no block: all of them
             Assert.True(count >= 8);
         }
 
