@@ -252,8 +252,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 										if (check > 0)
 										{
 											// Is param name in value of argument.
-											check = instrParam.Value.ToUpper().
-												IndexOf(instrParam.Name.ToUpper(), 0, check);
+											check = instrParam.Value.ToUpperInvariant().
+												IndexOf(instrParam.Name.ToUpperInvariant(), 0, check);
 											if (check >= 0)
 											{
 												// Param name in value of argument.

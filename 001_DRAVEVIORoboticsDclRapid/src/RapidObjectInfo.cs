@@ -306,7 +306,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid {
                             for (int i = 0; i < children.Count; i++)
                             {
                                 RobObjectInfo child = (RobObjectInfo)children[i];
-                                if (child.Name.ToLower() == this.Name.ToLower())
+                                if (child.Name.ToLowerInvariant() == this.Name.ToLowerInvariant())
                                 {
                                     switch (child.Type)
                                     {

@@ -57,7 +57,7 @@ namespace TalviNex.Script
                 return (resolvedAssembly);
             }
 
-            var asmName = parsedName[0].ToLower();
+            var asmName = parsedName[0].ToLowerInvariant();
             // These names are compared after lowercasing, so any casing of the old names resolves
             // to SCSLib.
             if ( asmName == "simcity5lib" ) 
