@@ -41,9 +41,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // generated one.
                 ExceptionHelp.ReThrowException("Module", "Module", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException("Module", "Module", exception2);
+                ExceptionHelp.GenerateException("Module", "Module", exception);
             }
         }
 
@@ -94,9 +94,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "Dispose", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "Dispose", exception2);
+                ExceptionHelp.GenerateException(this, "Dispose", exception);
             }
         }
 
@@ -115,9 +115,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get ChangeCount", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get ChangeCount", exception2);
+                    ExceptionHelp.GenerateException(this, "get ChangeCount", exception);
                 }
                 return changeCount;
             }
@@ -134,9 +134,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "ContainsModPosObjects", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "ContainsModPosObjects", exception2);
+                ExceptionHelp.GenerateException(this, "ContainsModPosObjects", exception);
             }
             return flag;
         }
@@ -174,12 +174,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "CreateProcedure", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
                 // Unlike most members, this method rethrows non-General exceptions instead of
                 // generating new ones, so ArgumentOutOfRangeException reaches the caller through
                 // the rethrow helper.
-                ExceptionHelp.ReThrowException(this, "CreateProcedure", exception2);
+                ExceptionHelp.ReThrowException(this, "CreateProcedure", exception);
             }
         }
 
@@ -217,9 +217,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "CopyToBuffer", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.ReThrowException(this, "CopyToBuffer", exception2);
+                ExceptionHelp.ReThrowException(this, "CopyToBuffer", exception);
             }
         }
 
@@ -236,10 +236,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 declarationPos = null;
                 ExceptionHelp.ReThrowException(this, "GetObjectListExt", exception, new string[] { "Url: ", symbolUrl, "; Type: ", type.ToString() });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
                 declarationPos = null;
-                ExceptionHelp.GenerateException(this, "GetObjectListExt", exception2, new string[] { "Url: ", symbolUrl, "; Type: ", type.ToString() });
+                ExceptionHelp.GenerateException(this, "GetObjectListExt", exception, new string[] { "Url: ", symbolUrl, "; Type: ", type.ToString() });
             }
         }
 
@@ -271,9 +271,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetObject", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetObject", exception2);
+                ExceptionHelp.GenerateException(this, "GetObject", exception);
             }
             return info;
         }
@@ -346,9 +346,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetObjectChildren", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetObjectChildren", exception2);
+                ExceptionHelp.GenerateException(this, "GetObjectChildren", exception);
             }
             // Reached only if the helper returns without throwing, because every switch branch
             // returns.
@@ -369,9 +369,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetStatementsRange", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetStatementsRange", exception2);
+                ExceptionHelp.GenerateException(this, "GetStatementsRange", exception);
             }
             return outRange;
         }
@@ -389,9 +389,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetStatement", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetStatement", exception2);
+                ExceptionHelp.GenerateException(this, "GetStatement", exception);
             }
             return statementInfoFlat;
         }
@@ -407,9 +407,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetRoutineArguments", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetRoutineArguments", exception2);
+                ExceptionHelp.GenerateException(this, "GetRoutineArguments", exception);
             }
             return bufAddress;
         }
@@ -425,9 +425,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetRoutineParameters", exception, new string[] { "Url: ", symbolUrl });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetRoutineParameters", exception2, new string[] { "Url: ", symbolUrl });
+                ExceptionHelp.GenerateException(this, "GetRoutineParameters", exception, new string[] { "Url: ", symbolUrl });
             }
             return bufAddress;
         }
@@ -459,9 +459,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetRoutineInstrParameters", exception, new string[] { "Url: ", symbolUrl });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetRoutineInstrParameters", exception2, new string[] { "Url: ", symbolUrl });
+                ExceptionHelp.GenerateException(this, "GetRoutineInstrParameters", exception, new string[] { "Url: ", symbolUrl });
             }
             return parameterArray;
         }
@@ -490,9 +490,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "ToInstructionParameter", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.ReThrowException(this, "ToInstructionParameter", exception2);
+                ExceptionHelp.ReThrowException(this, "ToInstructionParameter", exception);
             }
             // Reached only if the rethrow helper returns, and in that case the result is null.
             return parameter;
@@ -515,9 +515,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetSymbol", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetSymbol", exception2);
+                ExceptionHelp.GenerateException(this, "GetSymbol", exception);
             }
             return info;
         }
@@ -560,9 +560,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetFunction", exception, new string[] { "Function: ", name });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetFunction", exception2, new string[] { "Function: ", name });
+                ExceptionHelp.GenerateException(this, "GetFunction", exception, new string[] { "Function: ", name });
             }
             return null;
         }
@@ -602,9 +602,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetRoutine", exception, new string[] { "Routine: ", name });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetRoutine", exception2, new string[] { "Routine: ", name });
+                ExceptionHelp.GenerateException(this, "GetRoutine", exception, new string[] { "Routine: ", name });
             }
             return null;
         }
@@ -624,9 +624,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetRoutine", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetRoutine", exception2);
+                ExceptionHelp.GenerateException(this, "GetRoutine", exception);
             }
             return info;
         }
@@ -643,9 +643,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetSymbolDeclaration", exception, new string[] { "Url: ", symbolUrl });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetSymbolDeclaration", exception2, new string[] { "Url: ", symbolUrl });
+                ExceptionHelp.GenerateException(this, "GetSymbolDeclaration", exception, new string[] { "Url: ", symbolUrl });
             }
         }
 
@@ -672,9 +672,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SearchSymbolByDataType", exception, new string[] { "Url: ", blockUrl, "; DataType: ", dataType });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SearchSymbolByDataType", exception2, new string[] { "Url: ", blockUrl, "; DataType: ", dataType });
+                ExceptionHelp.GenerateException(this, "SearchSymbolByDataType", exception, new string[] { "Url: ", blockUrl, "; DataType: ", dataType });
             }
             return bufAddress;
         }
@@ -699,9 +699,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SearchSymbolBySymbolTypes", exception, new string[] { "Url: ", blockUrl, "; DataType: ", type.ToString() });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SearchSymbolBySymbolTypes", exception2, new string[] { "Url: ", blockUrl, "; DataType: ", type.ToString() });
+                ExceptionHelp.GenerateException(this, "SearchSymbolBySymbolTypes", exception, new string[] { "Url: ", blockUrl, "; DataType: ", type.ToString() });
             }
             return bufAddress;
         }
@@ -723,9 +723,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SearchSymbolsByRegularExpression", exception, new string[] { "Url: ", blockUrl, "; RegExp: ", regExp });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SearchSymbolsByRegularExpression", exception2, new string[] { "Url: ", blockUrl, "; RegExp: ", regExp });
+                ExceptionHelp.GenerateException(this, "SearchSymbolsByRegularExpression", exception, new string[] { "Url: ", blockUrl, "; RegExp: ", regExp });
             }
             return bufAddress;
         }
@@ -747,9 +747,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SearchSymbolsByDataTypeAndRegularExpression", exception, new string[] { "Url: ", blockUrl, "; DataType: ", dataType, "; RegExp: ", regExp });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SearchSymbolsByDataTypeAndRegularExpression", exception2, new string[] { "Url: ", blockUrl, "; DataType: ", dataType, "; RegExp: ", regExp });
+                ExceptionHelp.GenerateException(this, "SearchSymbolsByDataTypeAndRegularExpression", exception, new string[] { "Url: ", blockUrl, "; DataType: ", dataType, "; RegExp: ", regExp });
             }
             return bufAddress;
         }
@@ -765,9 +765,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetSymbolProperties", exception, new string[] { "Url: ", Url });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetSymbolProperties", exception2, new string[] { "Url: ", Url });
+                ExceptionHelp.GenerateException(this, "GetSymbolProperties", exception, new string[] { "Url: ", Url });
             }
             return propertiesBuffer;
         }
@@ -783,9 +783,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetRecordComponents", exception, new string[] { "Url: ", Url });
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetRecordComponents", exception2, new string[] { "Url: ", Url });
+                ExceptionHelp.GenerateException(this, "GetRecordComponents", exception, new string[] { "Url: ", Url });
             }
             return bufAddress;
         }
@@ -806,9 +806,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "ValidateData", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "ValidateData", exception2);
+                ExceptionHelp.GenerateException(this, "ValidateData", exception);
             }
             return unknown;
         }
@@ -826,9 +826,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetPreferableDataTypes", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetPreferableDataTypes", exception2);
+                ExceptionHelp.GenerateException(this, "GetPreferableDataTypes", exception);
             }
             return typeArray;
         }
@@ -910,9 +910,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SetModuleType", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SetModuleType", exception2);
+                ExceptionHelp.GenerateException(this, "SetModuleType", exception);
             }
         }
 
@@ -934,9 +934,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "ProcedureExtension", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "ProcedureExtension", exception2);
+                ExceptionHelp.GenerateException(this, "ProcedureExtension", exception);
             }
             return symDeclaration;
         }
@@ -958,9 +958,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "ProcedureExtension", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "ProcedureExtension", exception2);
+                ExceptionHelp.GenerateException(this, "ProcedureExtension", exception);
             }
             return symDeclaration;
         }
@@ -995,9 +995,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     ExceptionHelp.ReThrowException("Module", "Exists", exception);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException("Module", "Exists", exception2);
+                ExceptionHelp.GenerateException("Module", "Exists", exception);
             }
             return flag;
         }
@@ -1016,9 +1016,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_Info", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_Info", exception2);
+                    ExceptionHelp.GenerateException(this, "get_Info", exception);
                 }
                 return null;
             }
@@ -1034,9 +1034,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "set_Info", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "set_Info", exception2);
+                    ExceptionHelp.GenerateException(this, "set_Info", exception);
                 }
             }
         }
@@ -1053,9 +1053,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_Name", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_Name", exception2);
+                    ExceptionHelp.GenerateException(this, "get_Name", exception);
                 }
                 return string.Empty;
             }
@@ -1085,9 +1085,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get ObjectBrowser", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get ObjectBrowser", exception2);
+                    ExceptionHelp.GenerateException(this, "get ObjectBrowser", exception);
                 }
                 return this._objectBrowser;
             }
@@ -1110,9 +1110,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "TaskConnect", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "TaskConnect", exception2);
+                ExceptionHelp.GenerateException(this, "TaskConnect", exception);
             }
         }
 
@@ -1131,9 +1131,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_FileName", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_FileName", exception2);
+                    ExceptionHelp.GenerateException(this, "get_FileName", exception);
                 }
                 return string.Empty;
             }
@@ -1151,9 +1151,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_Type", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_Type", exception2);
+                    ExceptionHelp.GenerateException(this, "get_Type", exception);
                 }
                 return ModuleType.Unknown;
             }
@@ -1178,9 +1178,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_RowCount", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_RowCount", exception2);
+                    ExceptionHelp.GenerateException(this, "get_RowCount", exception);
                 }
                 return -1;
             }
@@ -1200,9 +1200,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_Text", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_Text", exception2);
+                    ExceptionHelp.GenerateException(this, "get_Text", exception);
                 }
                 return string.Empty;
             }
@@ -1220,9 +1220,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_Attributes", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_Attributes", exception2);
+                    ExceptionHelp.GenerateException(this, "get_Attributes", exception);
                 }
                 return null;
             }
@@ -1243,9 +1243,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_MaxLineLength", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_MaxLineLength", exception2);
+                    ExceptionHelp.GenerateException(this, "get_MaxLineLength", exception);
                 }
                 return -1;
             }
@@ -1297,9 +1297,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "get_Routines", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "get_Routines", exception2);
+                    ExceptionHelp.GenerateException(this, "get_Routines", exception);
                 }
                 return infoArray;
             }
@@ -1346,9 +1346,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "ModPossible", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "ModPossible", exception2);
+                ExceptionHelp.GenerateException(this, "ModPossible", exception);
             }
             return pcol;
         }
@@ -1366,9 +1366,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetToken", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetToken", exception2);
+                ExceptionHelp.GenerateException(this, "GetToken", exception);
             }
             return fToken;
         }
@@ -1407,9 +1407,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GenerateInstruction", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GenerateInstruction", exception2);
+                ExceptionHelp.GenerateException(this, "GenerateInstruction", exception);
             }
             return argumentArray;
         }
@@ -1426,9 +1426,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GenerateInstructionTemplate", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GenerateInstructionTemplate", exception2);
+                ExceptionHelp.GenerateException(this, "GenerateInstructionTemplate", exception);
             }
             return outTemplate;
         }
@@ -1445,9 +1445,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GenerateInstructionTemplate", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GenerateInstructionTemplate", exception2);
+                ExceptionHelp.GenerateException(this, "GenerateInstructionTemplate", exception);
             }
             return outTemplate;
         }
@@ -1472,9 +1472,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GenerateInstructionTemplate", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.ReThrowException(this, "GenerateInstructionTemplate", exception2);
+                ExceptionHelp.ReThrowException(this, "GenerateInstructionTemplate", exception);
             }
             return templateBuffer;
         }
@@ -1490,9 +1490,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GenerateDataTypeTemplate", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GenerateDataTypeTemplate", exception2);
+                ExceptionHelp.GenerateException(this, "GenerateDataTypeTemplate", exception);
             }
             return templateBuffer;
         }
@@ -1508,9 +1508,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SearchText", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SearchText", exception2);
+                ExceptionHelp.GenerateException(this, "SearchText", exception);
             }
             return outFoundPos;
         }
@@ -1529,9 +1529,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetText", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetText", exception2);
+                ExceptionHelp.GenerateException(this, "GetText", exception);
             }
             return outTextRange;
         }
@@ -1547,9 +1547,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "GetText", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "GetText", exception2);
+                ExceptionHelp.GenerateException(this, "GetText", exception);
             }
             return outTextRange;
         }
@@ -1568,9 +1568,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SetText", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SetText", exception2);
+                ExceptionHelp.GenerateException(this, "SetText", exception);
             }
         }
 
@@ -1584,9 +1584,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SetText", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SetText", exception2);
+                ExceptionHelp.GenerateException(this, "SetText", exception);
             }
         }
 
@@ -1601,9 +1601,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SetText", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SetText", exception2);
+                ExceptionHelp.GenerateException(this, "SetText", exception);
             }
         }
 
@@ -1618,9 +1618,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SetText", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SetText", exception2);
+                ExceptionHelp.GenerateException(this, "SetText", exception);
             }
         }
 
@@ -1647,9 +1647,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "PasteCodeFromModule", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.ReThrowException(this, "PasteCodeFromModule", exception2);
+                ExceptionHelp.ReThrowException(this, "PasteCodeFromModule", exception);
             }
         }
 
@@ -1671,9 +1671,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "PasteCodeFromModule", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.ReThrowException(this, "PasteCodeFromModule", exception2);
+                ExceptionHelp.ReThrowException(this, "PasteCodeFromModule", exception);
             }
         }
 
@@ -1699,9 +1699,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "PasteFromBuffer", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.ReThrowException(this, "PasteFromBuffer", exception2);
+                ExceptionHelp.ReThrowException(this, "PasteFromBuffer", exception);
             }
         }
 
@@ -1716,9 +1716,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.ReThrowException(this, "SyncPers", exception);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ExceptionHelp.GenerateException(this, "SyncPers", exception2);
+                ExceptionHelp.GenerateException(this, "SyncPers", exception);
             }
             return boolSync;
         }
@@ -1744,9 +1744,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     ExceptionHelp.ReThrowException(this, "SyncPersStatus", exception);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    ExceptionHelp.GenerateException(this, "SyncPersStatus", exception2);
+                    ExceptionHelp.GenerateException(this, "SyncPersStatus", exception);
                 }
                 return boolSyncStatus;
             }
