@@ -18,7 +18,7 @@ using rc::SymbolProperties;
 
 namespace {
 
-// ---- structs handed to managed code (native-api.md §2, x64 natural alignment) ----
+// ---- structs handed to managed code (x64 natural alignment) ----
 struct PositionObject { int32_t startLine, startCol, endLine, endCol; };
 struct RobObjectChildren { PositionObject p[10]; };
 struct ArgumentObject { int32_t argNo, altNo, startLine, startCol, endLine, endCol; };

@@ -11,7 +11,7 @@ using Xunit;
 namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 {
     /// <summary>
-    /// The module-level jobs through <see cref="Module"/> (and CopyPasteManager, Routine, Symbol,
+    /// The module-level work through <see cref="Module"/> (and CopyPasteManager, Routine, Symbol,
     /// Instruction, TargetData) against the controller stand-in. Each test loads its own module GTest
     /// into T_ROB1 and deletes it again.
     /// </summary>

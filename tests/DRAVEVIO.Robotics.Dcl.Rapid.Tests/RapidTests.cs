@@ -9,7 +9,7 @@ using Xunit;
 namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 {
     /// <summary>
-    /// The controller-wide RAPID jobs through <see cref="Rapid"/> against the controller stand-in
+    /// The controller-wide RAPID work through <see cref="Rapid"/> against the controller stand-in
     /// (tasks T_ROB1, T_ROB2 with a TCP robot each and the static T_BACK). Each test leaves the
     /// controller as it found it: execution stopped, selections, cycle and configuration restored.
     /// </summary>

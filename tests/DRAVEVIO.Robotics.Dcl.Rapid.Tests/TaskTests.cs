@@ -13,7 +13,7 @@ using Xunit;
 namespace DRAVEVIO.Robotics.Dcl.Rapid.Tests
 {
     /// <summary>
-    /// The jobs of Task against the controller stand-in, as a caller does them: tasks from a Rapid,
+    /// The work of Task against the controller stand-in, as a caller does them: tasks from a Rapid,
     /// module files under the controller's ctrl: folder. Each test leaves the seeded tasks as it
     /// found them.
     /// </summary>

@@ -1,6 +1,6 @@
 // Plain stand-in of a robot controller (not the real controller or its adapters): the structs and
 // helpers that several front ends share (symbol search and symbol records in the managed layouts,
-// native-api.md §2, x64 natural alignment).
+// x64 natural alignment).
 #pragma once
 #include "model.h"
 

@@ -8,7 +8,7 @@
 
 namespace rapid {
 
-// ---- numbers crossing the boundary (native-api.md §1.9) ----
+// ---- numbers crossing the boundary (the managed enums' values) ----
 enum ObjType {
     OT_None = 0, OT_End = 2, OT_Module = 3, OT_ConstDecl = 4, OT_VarDecl = 5, OT_PersDecl = 6,
     OT_FuncDecl = 7, OT_ProcDecl = 8, OT_TrapDecl = 9, OT_ReqParam = 10, OT_OptParam = 11, OT_AltParam = 12,
@@ -33,7 +33,7 @@ enum Dest { DEST_Inner = 0, DEST_Outer = 1, DEST_Outer2 = 2, DEST_Before = 3, DE
 enum BuildStatus { BUILD_OK = 0, BUILD_SyntaxErrors = 1, BUILD_SemanticErrors = 2 };
 enum Validation { VAL_Valid = 0, VAL_Invalid = 1, VAL_SyntaxError = 2, VAL_UnknownType = 3 };
 
-// ---- text coordinates (§1.8): rows/columns 1-based, end inclusive; columns count UTF-16 units ----
+// ---- text coordinates: rows/columns 1-based, end inclusive; columns count UTF-16 units ----
 struct Pos { int row = 0, col = 0; };
 struct Range {
     int sr = 0, sc = 0, er = 0, ec = 0;   // absent = 0,0,0,0
@@ -46,7 +46,7 @@ struct Range {
 struct Node {
     int type = OT_None;         // ObjType
     Range range;                // whole extent (for a routine PROC..ENDPROC; for a statement incl. ';')
-    Range part[10];             // GetObjectChildren slots P1..P10 in the §4 table order (absent = 0,0,0,0)
+    Range part[10];             // GetObjectChildren slots P1..P10 in the managed wrappers' order (absent = 0,0,0,0)
     std::string name;           // declared name; called routine (ProcCall); label; FOR variable; \Name of opt. arg
     std::string dataType;       // declared/returned/parameter/component type; for expressions the known type or ""
     std::string text;           // source text of the node when short (whole expressions, arguments, init values)
@@ -75,7 +75,7 @@ struct Diag { int row = 0, col = 0, code = 0; std::string msg; };   // code 4000
 struct Module {
     std::string name;
     int attributes = 0;          // ModAttr bits from the header (Encoded is never set by the parser)
-    std::unique_ptr<Node> root;  // type OT_Module; range = whole module; parts per §4 Module row
+    std::unique_ptr<Node> root;  // type OT_Module; range = whole module; parts as ObjectChildrenModule reads them
     std::vector<Diag> syntaxErrors;   // empty = parsed cleanly
     bool hasModuleHeader = false;
 };
@@ -107,9 +107,9 @@ int rowCount(const std::string& text);                      // lines (a final "\
 int maxLineLength(const std::string& text);                 // in UTF-16 units
 bool offsetOf(const std::string& text, Pos p, size_t& off); // byte offset of (row,col); col = len+1 is the line end; false if outside
 Pos posOf(const std::string& text, size_t off);             // row/col of a byte offset
-bool getRange(const std::string& text, const Range& r, std::string& out);   // inclusive, -1 ends (§1.8); false if outside
+bool getRange(const std::string& text, const Range& r, std::string& out);   // inclusive, -1 ends; false if outside
 // ReplaceMode 0 replace [r], 1 insert before r start, 2 insert after r end. When repl ends with "\n",
-// the range end counts the line terminator as the column after its last character (§1.8 stand-in rule).
+// the range end counts the line terminator as the column after its last character.
 bool replaceRange(std::string& text, const Range& r, const std::string& repl, int replaceMode = 0);
 bool searchText(const std::string& text, Pos from, const std::string& needle, Pos& found);
 bool ieq(const std::string& a, const std::string& b);       // ASCII case-insensitive equality
@@ -204,10 +204,10 @@ std::string symbolDataType(const Scope& scope, const ScopeModule& m, const Node*
 std::vector<Diag> checkModule(const Scope& scope, const ScopeModule& m);   // semantic errors of one module
 int buildStatus(const Scope& scope, std::vector<std::pair<const ScopeModule*, Diag>>* all = nullptr);
 
-// ---- validation (§4 #37): type name, value text; component = offending component name on Invalid ----
+// ---- validation: type name, value text; component = offending component name on Invalid ----
 int validate(const Scope* scope, const std::string& type, const std::string& value, std::string& component);
 
-// ---- templates (§4 #34-36) ----
+// ---- templates ----
 // Instruction template lines with "<EXP>"/"<ARG>" for required args; param/alt (>0) choose an optional
 // argument or alternative to include. selected: index of the preselected line (-1 none). false: unknown.
 bool instructionTemplate(const Scope* scope, const std::string& instr, int param, int alt,

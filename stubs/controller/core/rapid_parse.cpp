@@ -324,7 +324,7 @@ struct Parser {
         Node* r = add(root, type);
         r->local = local; r->part[0] = lr;
         root->routineDecls.push_back(r);
-        // slot numbers per ObjectType (§4 table): name, params, data, stmts, backward, error, undo, end
+        // slot numbers per ObjectType: name, params, data, stmts, backward, error, undo, end
         int sName = 1, sPar = 2, sData = 3, sSt = 4, sBack = 5, sErr = 6, sUndo = 7, sEnd = 8;
         if (type == OT_FuncDecl) { ident(r, 1, &r->dataType); sName = 2; sPar = 3; sData = 4; sSt = 5; sBack = -1; sErr = 6; sUndo = 7; sEnd = 8; }
         if (type == OT_TrapDecl) { sPar = -1; sData = 2; sSt = 3; sBack = -1; sErr = 4; sUndo = 5; sEnd = 6; }
