@@ -35,7 +35,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		{
 			_module = null;
 			_instrInfo = null;
-			_instrInfo = null;
 
 			try 
 			{
@@ -155,7 +154,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		{
 			try
 			{
-				int temp = -1;
+				int lastVisibleArgNr = -1;
 				// The inner object at the given position is taken as the instruction name; its
 				// symbol must be a procedure.
 				ObjectInfo oi = _module.GetObject( textPos, ObjectDestination.Inner );
@@ -307,31 +306,31 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 								if (!instrParam.Required)
 								{
 									string val = instrParam.Value;
-									int i1;
-									i1 = val.IndexOf(":=");
+									int assignPos;
+									assignPos = val.IndexOf(":=");
 									// Keeps only the text after ":=", for example "\V:=v100"
 									// becomes "v100"; nothing is removed when ":=" ends the text.
-									if (i1 > 0)
+									if (assignPos > 0)
 									{
-										if (i1 + 2 < val.Length)
+										if (assignPos + 2 < val.Length)
 										{
 											instrParam.Value = val.Substring(
-												i1 + 2, val.Length-2-i1);
+												assignPos + 2, val.Length-2-assignPos);
 										}
 									}
 									if (instrParam.Visible)
 									{
-										// temp holds the argument number of the last visible
+										// lastVisibleArgNr holds the argument number of the last visible
 										// optional parameter; it starts at -1 so the first one
 										// never matches.
-										if (instrParam.ArgumentNr == temp)
+										if (instrParam.ArgumentNr == lastVisibleArgNr)
 										{
 											// Indicates that we have two equal argument numbers,
 											// two parameters are therefore mutually exclusive.
 											instrParam.Value = "<EXP>";
 											instrParam.Visible = false;
 										}
-										temp = instrParam.ArgumentNr;
+										lastVisibleArgNr = instrParam.ArgumentNr;
 									}
 								}
 							}
@@ -648,13 +647,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		//
 		public  string  MoveTypeAltText()
 		{
-			string arr = string.Empty;
+			string altText = string.Empty;
 			try
 			{
 				AltMoveTypeData altMoveTypeData = GetAltMoveTypeData();  
 				if( altMoveTypeData != null ) 
 				{
-					arr = altMoveTypeData.AltTypeLabel;
+					altText = altMoveTypeData.AltTypeLabel;
 				}
 			}
 
@@ -663,7 +662,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				ExceptionHelp.GenerateException( this, "MoveTypeAltText", ex );
 			}
 
-			return arr;
+			return altText;
 		}
 
 		//
@@ -677,13 +676,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		//
 		public  string  MoveTypeAltInstructionName()
 		{
-			string str = string.Empty;
+			string altName = string.Empty;
 			try
 			{
 				AltMoveTypeData altMoveTypeData = GetAltMoveTypeData();  
 				if( altMoveTypeData != null ) 
 				{
-					str = altMoveTypeData.AltInstructionName;
+					altName = altMoveTypeData.AltInstructionName;
 				}
 			}
 
@@ -692,7 +691,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				ExceptionHelp.GenerateException( this, "MoveTypeAltInstructionName", ex );
 			}
 
-			return str;
+			return altName;
 		}
 
 		/// <summary>
@@ -765,8 +764,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					InstructionParameter yPar = y as InstructionParameter;
 					// Subtraction cannot overflow for the small argument numbers in use but would
 					// for values near the int limits.
-					compRes = ( xPar as InstructionParameter ).ArgumentNr - 
-						( yPar as InstructionParameter ).ArgumentNr;
+					compRes = xPar.ArgumentNr - 
+						yPar.ArgumentNr;
 				}
 
                 catch( Exception ex ) 
