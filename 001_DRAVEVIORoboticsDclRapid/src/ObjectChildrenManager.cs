@@ -682,11 +682,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             // or getters return the span of a neighbouring part.
             try
             {
-                ObjectType temp = type;
                 // Kinds not listed here leave every field null, so every getter on them throws
                 // "... is not a part of ...". A new ObjectType needs a case here before its parts
                 // can be read.
-                switch (temp)
+                switch (type)
                 {
                     case ObjectType.ConstantDeclaration:
                     case ObjectType.VariableDeclaration:
