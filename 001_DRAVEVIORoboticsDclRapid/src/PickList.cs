@@ -150,19 +150,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             get
             {
-                PickListInstruction list = null;
+                PickListInstruction instruction = null;
                 try
                 {
                     // An index outside 0..Count-1 goes to GenerateException; if that returns, the
                     // getter yields null rather than throwing.
-                    list = base[index];
+                    instruction = base[index];
 
                 }
                 catch (System.Exception e)
                 {
                     ExceptionHelp.GenerateException(this, "Get PickListInstruction", e);
                 }
-                return list;
+                return instruction;
             }
             set
             {
