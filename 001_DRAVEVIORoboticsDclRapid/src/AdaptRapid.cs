@@ -55,7 +55,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       /// </summary>
       public PositionExObject(int dummy)
       {
-        this.TaskName = this.ModuleName = new IntPtr(0);
+        this.TaskName = this.ModuleName = IntPtr.Zero;
         this.startLine = this.endLine = this.startCol = this.endCol = 0;
       }
     }
@@ -446,7 +446,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
       try
       {
-        IntPtr stringPtr = new IntPtr(0);
+        IntPtr stringPtr = IntPtr.Zero;
         res = AdaptRapidUnpackExecutionEvent(rapidClient, data, ref stringPtr, ref ret, ref info);
         // The task name is read only after success and when a pointer came back; otherwise task
         // stays empty. The native string is freed after it is copied.
@@ -538,7 +538,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         // items yields an empty array rather than null.
         items = new Rapid.TaskPanelItem[0];
 
-        IntPtr dataPtr = new IntPtr();
+        IntPtr dataPtr = IntPtr.Zero;
 
         res = AdaptRapidGetTaskPanel(rapidClient, ref dataPtr, ref changeAllowed, ref size, ref number);
         if (Adapt.Succeeded(res))
@@ -1109,7 +1109,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
       try
       {
-        IntPtr pString = new IntPtr(0);
+        IntPtr pString = IntPtr.Zero;
         res = AdaptRapidModifyAllPositions(rapidClient, modPosExtAxis, ref pString);
         // The native side fills the task name only on failure, so it is read and released only in
         // that case. The string is copied before it is freed.
@@ -1261,7 +1261,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       // raises a second exception. The fallback text is returned instead.
       try
       {
-        IntPtr pString = new IntPtr(0);
+        IntPtr pString = IntPtr.Zero;
         // A non-negative result means pString was filled. The text is copied to a managed string
         // before FreeString releases the native buffer.
         if (GetLastErrorInfo(client, ref pString) >= 0)
@@ -1284,7 +1284,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       string sRes = string.Format("RobAPI return code: {0}", hRes.ToString());
       try
       {
-        IntPtr pString = new IntPtr(0);
+        IntPtr pString = IntPtr.Zero;
         if (GetLastErrorInfoGeneral(ref pString) >= 0)
         {
           sRes = Marshal.PtrToStringUni(pString);

@@ -1513,7 +1513,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       string sRes = string.Format("RobAPI return code: {0}", hRes.ToString());
       try
       {
-        IntPtr pString = new IntPtr(0);
+        IntPtr pString = IntPtr.Zero;
         if (GetLastErrorInfo(client, ref pString) >= 0 && pString != IntPtr.Zero)
         {
           sRes = Marshal.PtrToStringUni(pString);
@@ -1532,7 +1532,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       string sRes = string.Format("RobAPI return code: {0}", hRes.ToString());
       try
       {
-        IntPtr pString = new IntPtr(0);
+        IntPtr pString = IntPtr.Zero;
         if (GetLastErrorInfoGeneral(ref pString) >= 0 && pString != IntPtr.Zero)
         {
           sRes = Marshal.PtrToStringUni(pString);
