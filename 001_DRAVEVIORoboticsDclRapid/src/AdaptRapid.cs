@@ -228,7 +228,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     #endregion Symbol access methods
 
-    #region TargetPositionModifier (ModPos, z.13.1)
+    #region TargetPositionModifier (ModPos)
 
     [DllImport("AdaptRapid.dll", SetLastError = false, EntryPoint = "GetAllModPossible", CharSet = CharSet.Unicode)]
     private static extern uint AdaptRapidGetAllModPossible(
@@ -243,7 +243,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       ModPosExternalAxis modPosExtAxis,
       ref IntPtr refErrorTaskName);
 
-    #endregion TargetPositionModifier (ModPos, z.13.1)
+    #endregion TargetPositionModifier (ModPos)
 
     #region Local usage only
 
@@ -562,7 +562,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
               // invalid after FreePanelItems.
               extItem.Name = Marshal.PtrToStringUni(item.namePtr);
               // Nonzero means the task has motion.
-              extItem.Motion = item.motion == 0 ? false : true;
+              extItem.Motion = item.motion != 0;
               extItem.State = item.state;
               // copy in output array
               items[p] = extItem;
@@ -1035,7 +1035,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
     #endregion Symbol Help Services
 
-    #region TargetPositionModifier (ModPos, z.13.1)
+    #region TargetPositionModifier (ModPos)
     [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.UnmanagedCode)]
     internal static void GetAllModPossible(int rapidClient, out PositionCollection modpossibles)
     {
@@ -1133,39 +1133,39 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
           case RET_CTRLSTATE_OUT_OF_SYNCH:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.CtrStateOutOfSynch, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.CtrStateOutOfSynch, errorTaskName, null);
 
           case RET_PROG_NOT_LOADED:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.ProgramNotLoaded, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.ProgramNotLoaded, errorTaskName, null);
 
           case RET_PROG_RUNNING:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.ProgramRunning, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.ProgramRunning, errorTaskName, null);
 
           case RET_PROG_LOAD_AMBIGUOUS:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.ProgramLoadAmbigious, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.ProgramLoadAmbigious, errorTaskName, null);
 
           case RET_GENERIC_ERROR:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.FileAccessError, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.FileAccessError, errorTaskName, null);
 
           case RET_CTRLSTATE_NOT_COMMANDED:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.CtrlStateNotCommanded, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.CtrlStateNotCommanded, errorTaskName, null);
 
           case RET_NOT_FOUND:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.NotFound, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.NotFound, errorTaskName, null);
 
           case RET_MODPOS_OUT_OF_RANGE_ERROR:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.OutOfRange, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.OutOfRange, errorTaskName, null);
 
           case RET_MODPOS_TCP_NO_PLANE_OBJ:
             throw new ModPosException((int)res, "ModifyAllPositions", "Dcl.Rapid/AdaptRapid.cs",
-                                      ModPosException.ProblemReason.NoPlaneTcp, errorTaskName, (string)null);
+                                      ModPosException.ProblemReason.NoPlaneTcp, errorTaskName, null);
 
           default:
             ExceptionHelp.GenerateException("Dcl.rapid/AdaptRapid.cs", "ModifyAllPositions",
