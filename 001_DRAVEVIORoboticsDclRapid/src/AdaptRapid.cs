@@ -413,12 +413,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.UnmanagedCode)]
     internal static void UnpackExecutionStatusEvent(int rapidClient, string data, out ExecutionStatus exeStatus)
     {
-      int ret = 0;
+      int status = 0;
       uint res = 0;
 
       try
       {
-        res = AdaptRapidUnpackCtrlExecState(rapidClient, data, ref ret);
+        res = AdaptRapidUnpackCtrlExecState(rapidClient, data, ref status);
       }
       catch (Exception ex)
       {
@@ -431,9 +431,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                          (ReturnCodeRobAPI)res, null, AdaptRapid.GetLastError(rapidClient, res));
       }
 
-      // The cast happens after the error check. ret is still 0 if the native call did not write
+      // The cast happens after the error check. status is still 0 if the native call did not write
       // it.
-      exeStatus = (ExecutionStatus)ret;
+      exeStatus = (ExecutionStatus)status;
     }
 
     [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.UnmanagedCode)]
@@ -441,13 +441,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                               out ExecutionEventInfo execEventInfo)
     {
       task = String.Empty;
-      int ret = 0, info = 0;
+      int eventValue = 0, info = 0;
       uint res = 0;
 
       try
       {
         IntPtr stringPtr = IntPtr.Zero;
-        res = AdaptRapidUnpackExecutionEvent(rapidClient, data, ref stringPtr, ref ret, ref info);
+        res = AdaptRapidUnpackExecutionEvent(rapidClient, data, ref stringPtr, ref eventValue, ref info);
         // The task name is read only after success and when a pointer came back; otherwise task
         // stays empty. The native string is freed after it is copied.
         if (Adapt.Succeeded(res) && stringPtr != IntPtr.Zero)
@@ -469,7 +469,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
       // The raw integers are cast to the enums without any range check, so unknown values pass
       // through unchanged.
-      execEvent = (ExecutionEvent)ret;
+      execEvent = (ExecutionEvent)eventValue;
       execEventInfo = (ExecutionEventInfo)info;
     }
 
@@ -620,12 +620,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.UnmanagedCode)]
     internal static void UnpackExecutionCycleEvent(int rapidClient, string data, out ExecutionCycle cycle)
     {
-      int ret = 0;
+      int cycleValue = 0;
       uint res = 0;
 
       try
       {
-        res = AdaptRapidUnpackCtrlExecCycle(rapidClient, data, ref ret);
+        res = AdaptRapidUnpackCtrlExecCycle(rapidClient, data, ref cycleValue);
       }
       catch (Exception ex)
       {
@@ -638,7 +638,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                          (ReturnCodeRobAPI)res, null, AdaptRapid.GetLastError(rapidClient, res));
       }
 
-      cycle = (ExecutionCycle)ret;
+      cycle = (ExecutionCycle)cycleValue;
     }
 
     [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.UnmanagedCode)]
@@ -1064,16 +1064,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
           {
             for (int p = 0; p < count; p++)
             {
-              PositionExObject obj = (PositionExObject)Marshal.PtrToStructure(modpos, typeof(PositionExObject));
+              PositionExObject position = (PositionExObject)Marshal.PtrToStructure(modpos, typeof(PositionExObject));
               // Task and module names are copied before the array is freed, since they point into
               // native memory.
-              string taskname = Marshal.PtrToStringUni(obj.TaskName);
+              string taskname = Marshal.PtrToStringUni(position.TaskName);
               TaskInfo ti = new TaskInfo(taskname);
-              string modname = Marshal.PtrToStringUni(obj.ModuleName);
+              string modname = Marshal.PtrToStringUni(position.ModuleName);
               ModuleInfo mi = new ModuleInfo(modname, ti);
               // The start and end line and column values are taken as the native side reported
               // them.
-              modpossibles.Add(new TextPos(mi, obj.startLine, obj.startCol, obj.endLine, obj.endCol));
+              modpossibles.Add(new TextPos(mi, position.startLine, position.startCol, position.endLine, position.endCol));
               long inc = modpos.ToInt64();
               // Step by the native record size, so item p is read at base + p * size. For example,
               // with size 40, the third item starts at offset 80.
@@ -1211,16 +1211,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       try
       {
         string cfgUrl = DclBase.ControllerUrl + "/CONFIG/MMC/MMC_REAL_PARAM_SEQ_METHOD/method/value";
-        string type = String.Empty;
+        string ruleText = String.Empty;
         using (Cfg.Cfg cfg = new Cfg.Cfg())
         {
-          cfg.ReadData(cfgUrl, ref type);
+          cfg.ReadData(cfgUrl, ref ruleText);
         }
         // An empty value from the configuration falls back to Auto instead of raising an error.
-        if (type != String.Empty)
+        if (ruleText != String.Empty)
         {
           // Non-numeric text makes Convert.ToInt32 throw, and the catch below handles it.
-          int iRule = Convert.ToInt32(type);
+          int iRule = Convert.ToInt32(ruleText);
           // Only Auto, Star and Next are accepted. Any other stored number also falls back to
           // Auto, with a trace message.
           if (iRule == Convert.ToInt32(PositionNamingRule.Auto))
