@@ -532,10 +532,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     internal static void GetTaskProperties(int taskClient, out TaskType type, out TaskTrustLevel trustLevel, out bool motion)
     {
       uint res = 0;
-      int t = 0, level = 0, m = 0;
+      int taskType = 0, level = 0, hasMotion = 0;
       try
       {
-        res = NGetTaskProperties(taskClient, ref t, ref level, ref m);
+        res = NGetTaskProperties(taskClient, ref taskType, ref level, ref hasMotion);
       }
       catch (Exception ex)
       {
@@ -543,9 +543,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       }
       ThrowOnError(taskClient, res, "GetTaskProperties", AllowedDefaultCodes);
       // The outs are the caller's fields: they are written only after a successful read.
-      type = (TaskType)t;
+      type = (TaskType)taskType;
       trustLevel = (TaskTrustLevel)level;
-      motion = m != 0;
+      motion = hasMotion != 0;
     }
 
     internal static List<MechXInfo> GetMechUnits(int taskClient)
@@ -912,7 +912,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       uint res = 0;
       try
       {
-        res = NModifyPositionByUrl(taskClient, symbolUrl, modPosExtAxis, !allowDeact ? 0 : 1);
+        res = NModifyPositionByUrl(taskClient, symbolUrl, modPosExtAxis, allowDeact ? 1 : 0);
       }
       catch (Exception ex)
       {
