@@ -1921,7 +1921,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 _mechUnitsArray = new string[_mechUnitInfo.Count];
                 for (int i = 0; i < _mechUnitsArray.Length; i++)
                 {
-                    _mechUnitsArray[i] = ((MechXInfo)_mechUnitInfo[i]).Name;
+                    _mechUnitsArray[i] = _mechUnitInfo[i].Name;
                 }
             }
         }
@@ -2537,7 +2537,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                     // "0,51,0,49".
                                     endExt += 7;
                                     extBuf = data.Substring(endExt).Trim();
-                                    extArr = new string[0];
                                     extArr = extBuf.Split(",;".ToCharArray());
                                     if (extArr.Length == 4)
                                     {
@@ -2704,7 +2703,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             try
             {
-                ArrayList objectInfoList = null; ;
+                ArrayList objectInfoList = null;
 
                 // Creates the browser directly if needed. The property below is still used, so a
                 // disposed task raises an error.
@@ -2748,8 +2747,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                 "GetModules", this.GetType().ToString(), null);
                     }
                     // Each ModuleInfo is built with a fresh copy of the task info.
-                    ModuleInfo moduleInfo = new ModuleInfo(objectInfo.Name, Info, moduleType);
-                    moduleInfoArray[i] = moduleInfo;
+                    moduleInfoArray[i] = new ModuleInfo(objectInfo.Name, Info, moduleType);
                 }
                 return moduleInfoArray;
             }
