@@ -941,23 +941,23 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         public void SetPCPToRoutineByUrl(RoutineInfo routineInfo)
         {
-            string tmpStr = string.Empty;
+            string rapidUrl = string.Empty;
             try
             {
                 // Only the part of the URL from the first "RAPID" onward is sent. For example,
                 // ".../RAPID/T_ROB1/Mod/main" becomes "RAPID/T_ROB1/Mod/main". Without "RAPID",
-                // IndexOf returns -1, Substring throws, and tmpStr is still empty in the error
+                // IndexOf returns -1, Substring throws, and rapidUrl is still empty in the error
                 // text.
-                tmpStr = routineInfo.Url.Substring(routineInfo.Url.IndexOf("RAPID"));
-                AdaptTask.SetPCPToRoutineByUrl(_taskClient, tmpStr);
+                rapidUrl = routineInfo.Url.Substring(routineInfo.Url.IndexOf("RAPID"));
+                AdaptTask.SetPCPToRoutineByUrl(_taskClient, rapidUrl);
             }
             catch (GeneralException ex)
             {
-                ExceptionHelp.ReThrowException(this, "SetPCPToRoutineByUrl", ex, "Url: ", tmpStr);
+                ExceptionHelp.ReThrowException(this, "SetPCPToRoutineByUrl", ex, "Url: ", rapidUrl);
             }
             catch (Exception ex)
             { // system
-                ExceptionHelp.GenerateException(this, "SetPCPToRoutineByUrl", ex, "Url: ", tmpStr);
+                ExceptionHelp.GenerateException(this, "SetPCPToRoutineByUrl", ex, "Url: ", rapidUrl);
             }
         }
 
@@ -1242,12 +1242,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 fileInfo = new FileInfo(dir + stFileName);
                 // {0} in the template is replaced by the module name, giving a module that holds
                 // an empty main procedure.
-                string strTMP = string.Format(_ST_DEFAUL_MAIN_MOD, stModName);    //creates the main-module
+                string moduleText = string.Format(_ST_DEFAUL_MAIN_MOD, stModName);    //creates the main-module
                 using (FileStream strwrt = fileInfo.OpenWrite())
                 {
                     // ASCII encoding yields one byte per character, so the string length equals
                     // the byte count for ASCII text.
-                    strwrt.Write(Encoding.ASCII.GetBytes(strTMP), 0, strTMP.Length);   //writes the file to the disk
+                    strwrt.Write(Encoding.ASCII.GetBytes(moduleText), 0, moduleText.Length);   //writes the file to the disk
                 }
                 // The load must complete before the finally block removes the temporary file.
                 AdaptTask.LoadModule(_taskClient, fileInfo.FullName, LoadMode.Add);     //adds the module as a MAIN module of current program
