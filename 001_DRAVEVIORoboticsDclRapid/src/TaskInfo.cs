@@ -90,19 +90,19 @@ public class TaskInfo : RapidObjectInfoBase, IComparable
 					if(Type == TaskType.Normal)
 					{
 						// Fetch task references
-						Task TargetTaskReference = Rapid.GetTaskReference(Name);
-						Task ComparedTaskReference = Rapid.GetTaskReference(targetTask.Name);
+						Task ownTaskReference = Rapid.GetTaskReference(Name);
+						Task targetTaskReference = Rapid.GetTaskReference(targetTask.Name);
 
 						// If either task reference cannot be found, the TCP-robot rule is skipped
 						// and only the name decides.
-						if(TargetTaskReference != null && ComparedTaskReference != null)
+						if(ownTaskReference != null && targetTaskReference != null)
 						{
-							if (TargetTaskReference.HasTCPRobot)
+							if (ownTaskReference.HasTCPRobot)
 							{
-								if(!ComparedTaskReference.HasTCPRobot)
+								if(!targetTaskReference.HasTCPRobot)
 									result = -1;
 							}
-							else if (ComparedTaskReference.HasTCPRobot)
+							else if (targetTaskReference.HasTCPRobot)
 								result = 1;
 						}
 						else
