@@ -41,13 +41,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             get
             {
                 SymbolInfo[] symbolPar= new SymbolInfo[0];
-                bool bNoSymbol = true;
+                bool bIsRoutine = true;
 
                 try
                 {
                     // Assignment inside the test: the flag records whether the type has the
                     // Routine bit, and the lookup runs only then.
-                    if( bNoSymbol = Convert.ToBoolean( _symbolInfo.Type & SymbolType.Routine ) )
+                    if( bIsRoutine = Convert.ToBoolean( _symbolInfo.Type & SymbolType.Routine ) )
                         symbolPar = _module.GetRoutineParameters( _symbolInfo.Url );
                 }
                 catch (GeneralException exc)
@@ -61,7 +61,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
                 // Reached with the flag still true if the lookup threw and the helpers returned;
                 // then an empty array is returned.
-                if( bNoSymbol == true )
+                if( bIsRoutine == true )
                     return symbolPar;
                 throw new InvalidOperationException( "Symbol must be a routine (function, procedure or trap)");
             }
@@ -78,12 +78,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			get
 			{
 				SymbolInfo[] recSymbols = new SymbolInfo[0];
-                bool bNoSymbol = true;
+                bool bIsRecord = true;
 
 				try
 				{
                     // Same pattern as RoutineParameters, using the Record bit.
-                    if( bNoSymbol = Convert.ToBoolean( _symbolInfo.Type & SymbolType.Record ) )
+                    if( bIsRecord = Convert.ToBoolean( _symbolInfo.Type & SymbolType.Record ) )
                         recSymbols = _module.GetRecordComponents( _symbolInfo.Url );
 				}
 				catch (GeneralException exc)
@@ -95,7 +95,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					ExceptionHelp.GenerateException(this, "get_RecordComponents", e);
 				}
 
-                if (bNoSymbol == true)
+                if (bIsRecord == true)
                     return recSymbols;
                 throw new InvalidOperationException( "Symbol must be of type record" );
 			}
