@@ -60,8 +60,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 // Strips the controller prefix and its slash; a url without that prefix is
                 // returned unchanged.
-                string s	= _url.Replace( DclBase.ControllerUrl + "/", "" );
-                return s;
+                return _url.Replace( DclBase.ControllerUrl + "/", "" );
             }
         }
 
@@ -159,7 +158,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             int nNoOfLevels = 0;
             int nPos = 0;
-            string url;
             bool found = false;
 
             // Find the 'nLevel' occurrance of '/' in blockUrl. (e.g. number 2 '/')
@@ -181,8 +179,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 throw new ArgumentOutOfRangeException( "Block URL is not valid" );
 
             // generate an url from the original with the cut made after the 'nLevel' "/"
-            url = DclBase.ControllerUrl + '/' + blockUrl.Substring( 0, nPos );
-            return url;
+            return DclBase.ControllerUrl + '/' + blockUrl.Substring( 0, nPos );
         }
     }
 }
