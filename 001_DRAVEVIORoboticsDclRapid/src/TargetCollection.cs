@@ -41,7 +41,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     // Out-of-range indexes throw inside; the helper wraps the error, and null is
                     // returned only if it does not throw.
-                    return (TargetInfo)base[index];
+                    return base[index];
                 }
                 catch (Exception e)
                 {
