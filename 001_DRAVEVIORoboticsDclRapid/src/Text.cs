@@ -170,21 +170,21 @@ public class TextPos
 	/// module info, the module URL and all four coordinates must match.
 	/// </summary>
 	public override bool Equals(object obj) {
-	  TextPos container=obj as TextPos;
-	  if (container == null)
+	  TextPos other=obj as TextPos;
+	  if (other == null)
 		return false;
 
 	  return
 		(
-		  ((container.ModuleInfo==null) && (this.ModuleInfo==null)) ||
+		  ((other.ModuleInfo==null) && (this.ModuleInfo==null)) ||
 		  (
-		       (container.ModuleInfo!=null)
+		       (other.ModuleInfo!=null)
 			&& (this.ModuleInfo!=null)
-			&& ( container.ModuleInfo.Url == this.ModuleInfo.Url )
-			&& ( container.StartRow == StartRow )
-			&& ( container.StartColumn == StartColumn )
-			&& ( container.EndRow == EndRow )
-			&& ( container.EndColumn == EndColumn )
+			&& ( other.ModuleInfo.Url == this.ModuleInfo.Url )
+			&& ( other.StartRow == StartRow )
+			&& ( other.StartColumn == StartColumn )
+			&& ( other.EndRow == EndRow )
+			&& ( other.EndColumn == EndColumn )
 		  )
 		);
 	}//Equals
