@@ -246,9 +246,7 @@ internal abstract class Adapt
             // empty object rather than null.
             symbolInfo = new RobSymbolDynamic();
           
-			IntPtr nextStart = symbolPtr;
-            
-			RobSymbolProperties robSymbol = (RobSymbolProperties) Marshal.PtrToStructure(nextStart, typeof(RobSymbolProperties));
+			RobSymbolProperties robSymbol = (RobSymbolProperties) Marshal.PtrToStructure(symbolPtr, typeof(RobSymbolProperties));
 			symbolInfo = new RobSymbolDynamic(robSymbol);
         }
 		catch (Exception e)
