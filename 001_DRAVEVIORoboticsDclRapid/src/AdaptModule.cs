@@ -1336,22 +1336,22 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 // Both pointers start at zero and receive native strings, which are released after
                 // copying.
-                IntPtr urlLen = new IntPtr(0);
-                IntPtr nameLen = new IntPtr(0);
+                IntPtr urlPtr = new IntPtr(0);
+                IntPtr namePtr = new IntPtr(0);
                 hRes = AdaptGetSymbol(moduleClient, 
                     textPos.StartRow, 
                     textPos.StartColumn,
-                    ref urlLen, 
-                    ref nameLen,  
+                    ref urlPtr, 
+                    ref namePtr,  
                     ref symType);
                 if(Adapt.Succeeded(hRes))
                 {
                     // Both strings are copied to managed memory before their native buffers are
                     // freed.
-                    Url = Marshal.PtrToStringUni(urlLen);
-                    Name = Marshal.PtrToStringUni(nameLen);
-                    Adapt.FreeString(urlLen);
-                    Adapt.FreeString(nameLen);
+                    Url = Marshal.PtrToStringUni(urlPtr);
+                    Name = Marshal.PtrToStringUni(namePtr);
+                    Adapt.FreeString(urlPtr);
+                    Adapt.FreeString(namePtr);
                     type = (SymbolType)symType;
                 }
 
@@ -1387,23 +1387,23 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
             try
             {
-                IntPtr urlLen = new IntPtr(0);
-                IntPtr nameLen = new IntPtr(0);
+                IntPtr urlPtr = new IntPtr(0);
+                IntPtr namePtr = new IntPtr(0);
                 hRes = AdaptGetRoutine(moduleClient, 
                     textPos.StartRow, 
                     textPos.StartColumn,
-                    ref urlLen,  
-                    ref nameLen,  
+                    ref urlPtr,  
+                    ref namePtr,  
                     ref symType);
                 if(Adapt.Succeeded(hRes))
                 {
 
                     // Both strings are copied before the native buffers are released on the
                     // following lines.
-                    Url = Marshal.PtrToStringUni(urlLen);
-                    Name = Marshal.PtrToStringUni(nameLen);
-                    Adapt.FreeString(urlLen);
-                    Adapt.FreeString(nameLen);
+                    Url = Marshal.PtrToStringUni(urlPtr);
+                    Name = Marshal.PtrToStringUni(namePtr);
+                    Adapt.FreeString(urlPtr);
+                    Adapt.FreeString(namePtr);
                     type = (SymbolType)symType;
                 }
             }
