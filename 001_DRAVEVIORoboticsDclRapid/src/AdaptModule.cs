@@ -887,7 +887,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     modpossibles = new PositionCollection(cnt);
                     // The start of the array is kept so it can be freed after the cursor has
                     // walked past it.
-                    IntPtr element = refObjects;
+                    IntPtr arrayStart = refObjects;
                     // A count of zero returns an empty collection and nothing is freed.
                     if(cnt == 0)
                         return ;
@@ -916,11 +916,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         }
                         finally
                         {
-                            // The array is freed from its saved start pointer, element, because
+                            // The array is freed from its saved start pointer, arrayStart, because
                             // refObjects has been advanced past the last item by now. The free
                             // runs in finally so the block is released even if marshaling throws
                             // partway through.
-                            AdaptFreePositionArray(element, cnt);
+                            AdaptFreePositionArray(arrayStart, cnt);
                         }     
                     }
                 }
@@ -968,7 +968,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 if(Adapt.Succeeded(hRes))
                 {
                     modpossibles = new PositionCollection(cnt);
-                    IntPtr element = refObjects;
+                    IntPtr arrayStart = refObjects;
                     // The free below happens only when there is a non-null array with at least one
                     // item. Zero items leaves an empty collection.
                     if(Adapt.Succeeded(hRes) && cnt > 0 && refObjects != IntPtr.Zero)
@@ -995,7 +995,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         {
                             // The free uses the saved start pointer because refObjects has been
                             // advanced by cnt * sz.
-                            AdaptFreePositionArray(element, cnt);
+                            AdaptFreePositionArray(arrayStart, cnt);
                         }
                     }
                 }
@@ -1454,7 +1454,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     argumentArray = new ArgumentInfo[cnt];
                     // The start pointer is saved for the free in finally, because refArg advances
                     // by sz on every element.
-                    IntPtr element = refArg;
+                    IntPtr arrayStart = refArg;
                     if(cnt > 0 && refArg != IntPtr.Zero)
                     {
                         try
@@ -1482,7 +1482,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         {
                             // The free runs even when marshaling an element throws, so the native
                             // array is never left allocated on that path.
-                            AdaptFreeArgumentObjectArray(element, cnt);
+                            AdaptFreeArgumentObjectArray(arrayStart, cnt);
                         }
                     }
                     // Success always leaves here, so the code below runs only on error or after a
@@ -2009,7 +2009,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     collection = 
                         new TextCollection();
                     // The start pointer is kept because refInstr is used as the walking cursor.
-                    IntPtr element = refInstr;
+                    IntPtr arrayStart = refInstr;
                     if(cnt > 0 && refInstr != IntPtr.Zero)
                     {
                         // Capacity is raised once up front so the Add calls below do not grow the
@@ -2036,7 +2036,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         }
                         // The block is freed from its saved start, because refInstr has been
                         // advanced cnt times.
-                        AdaptFreeArray(element, cnt);
+                        AdaptFreeArray(arrayStart, cnt);
                     }
                     else if(Adapt.Succeeded(hRes) && cnt == 0)
                     {
