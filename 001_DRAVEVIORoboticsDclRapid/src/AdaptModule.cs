@@ -444,7 +444,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             Text = null;
             // The handle starts at zero so the finally block can tell whether the native side
             // returned a string to free.
-            IntPtr handle = new IntPtr(0);        
+            IntPtr handle = IntPtr.Zero;        
             try
             {
                 try
@@ -493,7 +493,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             // string.
             Text = string.Empty;
             uint hRes = 0;
-            IntPtr handle = new IntPtr(0);
+            IntPtr handle = IntPtr.Zero;
             try
             {
                 try
@@ -1336,8 +1336,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 // Both pointers start at zero and receive native strings, which are released after
                 // copying.
-                IntPtr urlPtr = new IntPtr(0);
-                IntPtr namePtr = new IntPtr(0);
+                IntPtr urlPtr = IntPtr.Zero;
+                IntPtr namePtr = IntPtr.Zero;
                 hRes = AdaptGetSymbol(moduleClient, 
                     textPos.StartRow, 
                     textPos.StartColumn,
@@ -1387,8 +1387,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
             try
             {
-                IntPtr urlPtr = new IntPtr(0);
-                IntPtr namePtr = new IntPtr(0);
+                IntPtr urlPtr = IntPtr.Zero;
+                IntPtr namePtr = IntPtr.Zero;
                 hRes = AdaptGetRoutine(moduleClient, 
                     textPos.StartRow, 
                     textPos.StartColumn,
@@ -2077,7 +2077,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             dataTypeDecl = string.Empty;
             try
             {
-                IntPtr refDatTypeDecl = new IntPtr(0);
+                IntPtr refDatTypeDecl = IntPtr.Zero;
                 // The template is anchored at the end of textPos, not its start as in the other
                 // generators.
                 hRes = AdaptGenerateDataTypeTemplate(moduleClient, datatype, 
@@ -2276,8 +2276,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             /// </param>
             public PrefDataTypeObj(int dummy)
             {
-                name=new IntPtr(0);
-                type =new IntPtr(0);
+                name=IntPtr.Zero;
+                type =IntPtr.Zero;
             }
         }    
 
@@ -2290,7 +2290,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             int cnt = 0;
             int sz = 0;
-            IntPtr handle = new IntPtr(0);
+            IntPtr handle = IntPtr.Zero;
             // Callers get an empty array, never null, when the call fails without an exception
             // being raised.
             PreferableDataType[] dataTypes = new PreferableDataType[0];
@@ -2499,7 +2499,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 hRes.ToString());           
             try
             {
-                IntPtr refName = new IntPtr(0);
+                IntPtr refName = IntPtr.Zero;
                 // A negative result means no message is available, so the fallback stays in place.
                 if(GetLastErrorInfo(client, ref refName) >= 0)
                 {
@@ -2522,7 +2522,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 hRes.ToString());           
             try
             {
-                IntPtr refName = new IntPtr(0);
+                IntPtr refName = IntPtr.Zero;
                 if(GetLastErrorInfoGeneral(ref refName) >= 0)
                 {
                     strerr = Marshal.PtrToStringUni(refName);
@@ -2563,8 +2563,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             /// </param>
             public SymbolProperties(int dummy)
             {
-                this.dataTypePtr = new IntPtr(0);
-                this.dataTypeUrlPtr = new IntPtr(0);
+                this.dataTypePtr = IntPtr.Zero;
+                this.dataTypeUrlPtr = IntPtr.Zero;
                 this.symbolType =0;
                 this.dimension =0;
                 this.local =0;
