@@ -2021,12 +2021,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             // Each element of the returned block starts with a pointer to a UTF-16
                             // string. The element is read at its start, then the walk moves on by
                             // the native element size sz.
-                            IntPtr ptr = Marshal.ReadIntPtr(refInstr);
-                            string gen = Marshal.PtrToStringUni(ptr);
+                            IntPtr templatePtr = Marshal.ReadIntPtr(refInstr);
+                            string template = Marshal.PtrToStringUni(templatePtr);
                             // Argument placeholders from the template are renamed from "<ARG>" to
                             // "<EXP>" before the text is handed to callers.
-                            gen = gen.Replace("<ARG>", "<EXP>");
-                            collection.Add(new TextInfo(gen, 
+                            template = template.Replace("<ARG>", "<EXP>");
+                            collection.Add(new TextInfo(template, 
                                 new TextPos(textPos.ModuleInfo, 
                                 0, 0, 0, -1)));
                             //increase by the size
