@@ -142,9 +142,9 @@ internal abstract class Adapt
 					// Steps by nSize from the caller rather than by the managed struct size, so
 					// the native element stride governs. With nSize 24, entry 3 is read at start
 					// plus 72.
-					Int64 tmp = (Int64)nextStart;
-					tmp += nSize;
-					nextStart = new IntPtr(tmp);
+					Int64 address = (Int64)nextStart;
+					address += nSize;
+					nextStart = new IntPtr(address);
 				}
 			}
 		}
@@ -217,9 +217,9 @@ internal abstract class Adapt
 					RobSymbolProperties robSymbol = (RobSymbolProperties) Marshal.PtrToStructure(nextStart, typeof(RobSymbolProperties));
 					symbolInfos[i] = new RobSymbolDynamic(robSymbol);
 					
-					Int64 tmp = (Int64)nextStart;
-					tmp += robSymbolSize;
-					nextStart = new IntPtr(tmp);
+					Int64 address = (Int64)nextStart;
+					address += robSymbolSize;
+					nextStart = new IntPtr(address);
 				}
 			}
 			else

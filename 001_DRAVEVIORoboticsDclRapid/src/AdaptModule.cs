@@ -907,9 +907,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                     pos.startLine, pos.startCol,
                                     pos.endLine, pos.endCol));                        
                                 //increase by the size
-                                long data = refObjects.ToInt64();
-                                data +=sz;
-                                refObjects = new IntPtr(data);
+                                long address = refObjects.ToInt64();
+                                address +=sz;
+                                refObjects = new IntPtr(address);
 
                             }
 
@@ -985,9 +985,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                 modpossibles.Add(new TextPos(textPos.ModuleInfo, pos.startLine, pos.startCol,
                                     pos.endLine, pos.endCol));                        
                                 //increase by the size
-                                long data = refObjects.ToInt64();
-                                data +=sz;
-                                refObjects = new IntPtr(data);
+                                long address = refObjects.ToInt64();
+                                address +=sz;
+                                refObjects = new IntPtr(address);
 
                             }
                         }
@@ -1471,9 +1471,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                     textRange.ModuleInfo, arg.startLine,
                                     arg.startCol, arg.endLine, arg.endCol));                        
                                 //increase by the size
-                                long data = refArg.ToInt64();
-                                data +=sz;
-                                refArg = new IntPtr(data);
+                                long address = refArg.ToInt64();
+                                address +=sz;
+                                refArg = new IntPtr(address);
 
                             }
 
@@ -2030,9 +2030,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                 new TextPos(textPos.ModuleInfo, 
                                 0, 0, 0, -1)));
                             //increase by the size
-                            long data = refInstr.ToInt64();
-                            data +=sz;
-                            refInstr = new IntPtr(data);                                
+                            long address = refInstr.ToInt64();
+                            address +=sz;
+                            refInstr = new IntPtr(address);                                
                         }
                         // The block is freed from its saved start, because refInstr has been
                         // advanced cnt times.
@@ -2168,9 +2168,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                 datval);
 
                             //increase by the size
-                            long data = element.ToInt64();
-                            data +=sz;
-                            element = new IntPtr(data);                                
+                            long address = element.ToInt64();
+                            address +=sz;
+                            element = new IntPtr(address);                                
                         }
                         AdaptFreeRulesArray(refInstr, cnt);
                     }
