@@ -251,21 +251,21 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             ObjectType fType;
             ObjectExpType fExpType;
-            string fName;
-            int num;
-            int num2;
-            int num3;
-            int num4;
-            int num5;
-            int num6;
+            string dataType;
+            int startRow;
+            int startColumn;
+            int endRow;
+            int endColumn;
+            int index;
+            int smtListLength;
             ObjectInfo info = null;
             try
             {
-                AdaptModule.GetObject(this._moduleClient, textRange, objectDest, out num, out num2, out num3, out num4, out fType, out fExpType, out fName, out num5, out num6);
+                AdaptModule.GetObject(this._moduleClient, textRange, objectDest, out startRow, out startColumn, out endRow, out endColumn, out fType, out fExpType, out dataType, out index, out smtListLength);
                 // The position is tied to this module's info, so it can be passed back into calls
                 // on this same module.
-                TextPos objPos = new TextPos(this._moduleInfo, num, num2, num3, num4);
-                info = new ObjectInfo(objPos, fType, fExpType, fName, num5, num6);
+                TextPos objPos = new TextPos(this._moduleInfo, startRow, startColumn, endRow, endColumn);
+                info = new ObjectInfo(objPos, fType, fExpType, dataType, index, smtListLength);
             }
             catch (GeneralException exception)
             {
