@@ -125,10 +125,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         public bool ContainsModPosObjects(TextPos textPos)
         {
-            bool flag = false;
+            bool containsModPos = false;
             try
             {
-                flag = AdaptModule.IsModPossible(this._moduleClient, textPos);
+                containsModPos = AdaptModule.IsModPossible(this._moduleClient, textPos);
             }
             catch (GeneralException exception)
             {
@@ -138,7 +138,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "ContainsModPosObjects", exception);
             }
-            return flag;
+            return containsModPos;
         }
 
         /// <summary>
@@ -796,11 +796,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// </summary>
         public ValidationStatus ValidateData(string Type, string Value, out string Component)
         {
-            ValidationStatus unknown = ValidationStatus.Unknown;
+            ValidationStatus status = ValidationStatus.Unknown;
             Component = string.Empty;
             try
             {
-                unknown = AdaptModule.ValidateData(this._moduleClient, Type, Value, ref Component);
+                status = AdaptModule.ValidateData(this._moduleClient, Type, Value, ref Component);
             }
             catch (GeneralException exception)
             {
@@ -810,7 +810,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "ValidateData", exception);
             }
-            return unknown;
+            return status;
         }
 
         public PreferableDataType[] GetPreferableDataTypes(string instruction, string parameter)
@@ -879,21 +879,21 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // The order of the flags must match the order of the keywords below, because
                     // index i pairs each flag with its keyword.
                     bool[] flagArray = new bool[] { Convert.ToBoolean((int) (attributeTypes & ModuleAttributeType.SystemModule)), Convert.ToBoolean((int) (attributeTypes & ModuleAttributeType.NoView)), Convert.ToBoolean((int) (attributeTypes & ModuleAttributeType.NoStepIn)), Convert.ToBoolean((int) (attributeTypes & ModuleAttributeType.ViewOnly)), Convert.ToBoolean((int) (attributeTypes & ModuleAttributeType.ReadOnly)) };
-                    string[] strArray = new string[] { "SYSMODULE", "NOVIEW", "NOSTEPIN", "VIEWONLY", "READONLY" };
-                    bool flag = false;
+                    string[] keywords = new string[] { "SYSMODULE", "NOVIEW", "NOSTEPIN", "VIEWONLY", "READONLY" };
+                    bool keywordWritten = false;
                     for (int i = 0; i < flagArray.Length; i++)
                     {
                         if (flagArray[i])
                         {
-                            if (flag)
+                            if (keywordWritten)
                             {
                                 // Commas are written only between keywords. For example,
                                 // SystemModule with ReadOnly gives "MODULE
                                 // X(SYSMODULE,READONLY)\n".
                                 text = text + ",";
                             }
-                            text = text + strArray[i];
-                            flag = true;
+                            text = text + keywords[i];
+                            keywordWritten = true;
                         }
                     }
                     text = text + ")\n";
@@ -972,15 +972,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// </summary>
         public static bool Exists(Rapid r, Module m)
         {
-            bool flag = true;
+            bool exists = true;
             try
             {
                 // If "RAPID/" is missing, IndexOf returns -1 and Substring(-1) throws
                 // ArgumentOutOfRangeException, which then goes through GenerateException.
                 int index = m.Info.Url.IndexOf("RAPID/");
                 string ident = m.Info.Url.Substring(index);
-                RobSymbolDynamic robSymbolDynamic = r.GetRobSymbolDynamic(ident);
-                flag = robSymbolDynamic != null;
+                exists = r.GetRobSymbolDynamic(ident) != null;
             }
             catch (GeneralException exception)
             {
@@ -988,7 +987,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // passed on.
                 if (exception.HResult == -1073442816)
                 {
-                    flag = false;
+                    exists = false;
                 }
                 else
                 {
@@ -999,7 +998,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException("Module", "Exists", exception);
             }
-            return flag;
+            return exists;
         }
 
         public ModuleInfo Info
@@ -1169,10 +1168,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 try
                 {
-                    int CurRow;
-                    int CurCol;
-                    AdaptModule.GetTextProperties(this._moduleClient, out CurRow, out CurCol);
-                    return CurRow;
+                    int rowCount;
+                    int maxLineLength;
+                    AdaptModule.GetTextProperties(this._moduleClient, out rowCount, out maxLineLength);
+                    return rowCount;
                 }
                 catch (GeneralException exception)
                 {
@@ -1234,9 +1233,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 try
                 {
-                    int CurRow;
+                    int rowCount;
                     int outMaxLineLength;
-                    AdaptModule.GetTextProperties(this._moduleClient, out CurRow, out outMaxLineLength);
+                    AdaptModule.GetTextProperties(this._moduleClient, out rowCount, out outMaxLineLength);
                     return outMaxLineLength;
                 }
                 catch (GeneralException exception)
