@@ -166,9 +166,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 builder.Append("()\n");
                 builder.Append("\t\t<SMT>\n");
                 builder.Append("\tENDPROC\n");
-                TextPos textRange = position;
                 // Uses the SetText overload that always passes QueryMode.Try.
-                this.SetText(textRange, builder.ToString(), ReplaceMode.InsertAfter);
+                this.SetText(position, builder.ToString(), ReplaceMode.InsertAfter);
             }
             catch (GeneralException exception)
             {
@@ -477,7 +476,6 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 throw new ArgumentException(string.Format("SymbolInfo.Type must be of SymbolType.Parameter! Passed SymbolType = {0}", symbolInfo.Type.ToString()));
             }
-            InstructionParameter parameter = null;
             SymbolData symbolData = null;
             try
             {
@@ -495,7 +493,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 ExceptionHelp.ReThrowException(this, "ToInstructionParameter", exception);
             }
             // Reached only if the rethrow helper returns, and in that case the result is null.
-            return parameter;
+            return null;
         }
 
         public SymbolInfo GetSymbol(TextPos textRange)
@@ -1288,8 +1286,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             }
                             routineType = SymbolType.Trap;
                         }
-                        RoutineInfo info2 = new RoutineInfo(info.Name, this.Info, routineType);
-                        infoArray[i] = info2;
+                        infoArray[i] = new RoutineInfo(info.Name, this.Info, routineType);
                     }
                 }
                 catch (GeneralException exception)
@@ -1660,11 +1657,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     throw new NullReferenceException(" fromRange is null! Cannot determine where to get the text from. ");
                 }
-                object obj2 = new object();
-                // Copy returns an opaque payload that must be handed unchanged to Paste. The new
-                // object created on the line above is replaced straight away.
-                obj2 = CopyPasteManager.Copy(fromMod, fromRange, this);
-                CopyPasteManager.Paste(this, toRange, rMode, QueryMode.Try, obj2);
+                // Copy returns an opaque payload that must be handed unchanged to Paste.
+                object copyID = CopyPasteManager.Copy(fromMod, fromRange, this);
+                CopyPasteManager.Paste(this, toRange, rMode, QueryMode.Try, copyID);
             }
             catch (GeneralException exception)
             {
