@@ -1313,19 +1313,19 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 AdaptModule.GetModPossible(this._moduleClient, textRange, out positions);
                 pcol = new TargetCollection(positions.Count);
-                string sInd = string.Empty;
-                string sName = string.Empty;
+                string symbolName = string.Empty;
+                string symbolUrl = string.Empty;
                 string sValue = "*";
                 SymbolType symType = SymbolType.NoSymbol;
                 foreach (TextPos tpos in positions)
                 {
                     // The values are reset for each position so nothing carries over from the
                     // previous loop pass.
-                    sInd = sName = string.Empty;
+                    symbolName = symbolUrl = string.Empty;
                     symType = SymbolType.NoSymbol;
-                    // The out values here are passed in the order name, then index, and the
-                    // TargetInfo below receives the second one as its name.
-                    AdaptModule.GetSymbol(this._moduleClient, tpos, out sName, out sInd, out symType);
+                    // GetSymbol gives the url first, then the name; only the url is kept, as the
+                    // symbol url of the TargetInfo below.
+                    AdaptModule.GetSymbol(this._moduleClient, tpos, out symbolUrl, out symbolName, out symType);
                     sValue = "*";
                     switch (symType)
                     {
@@ -1335,7 +1335,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                             AdaptModule.GetTextRange(this._moduleClient, tpos, out sValue);
                             break;
                     }
-                    pcol.Add(new TargetInfo(sValue, this._moduleInfo.Url, tpos, sName));
+                    pcol.Add(new TargetInfo(sValue, this._moduleInfo.Url, tpos, symbolUrl));
                 }
             }
             catch (GeneralException exception)
