@@ -397,10 +397,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         public ArgumentInfo[] GetRoutineArguments(TextPos textRange)
         {
-            ArgumentInfo[] bufAddress = null;
+            ArgumentInfo[] arguments = null;
             try
             {
-                AdaptModule.GetRoutineArguments(this._moduleClient, textRange, out bufAddress);
+                AdaptModule.GetRoutineArguments(this._moduleClient, textRange, out arguments);
             }
             catch (GeneralException exception)
             {
@@ -410,15 +410,15 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "GetRoutineArguments", exception);
             }
-            return bufAddress;
+            return arguments;
         }
 
         public SymbolInfo[] GetRoutineParameters(string symbolUrl)
         {
-            SymbolInfo[] bufAddress = null;
+            SymbolInfo[] parameters = null;
             try
             {
-                AdaptModule.ModuleGetRoutineParameters(this._moduleClient, symbolUrl, out bufAddress);
+                AdaptModule.ModuleGetRoutineParameters(this._moduleClient, symbolUrl, out parameters);
             }
             catch (GeneralException exception)
             {
@@ -428,7 +428,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "GetRoutineParameters", exception, new string[] { "Url: ", symbolUrl });
             }
-            return bufAddress;
+            return parameters;
         }
 
         /// <summary>
@@ -653,7 +653,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// </summary>
         public SymbolInfo[] SearchSymbolByDataType(TextPos textRange, string dataType, SymbolSearchMethod method, string blockUrl, bool bRecursive)
         {
-            SymbolInfo[] bufAddress = null;
+            SymbolInfo[] symbols = null;
             try
             {
                 SearchPropertiesLimited searchProperties = new SearchPropertiesLimited();
@@ -664,7 +664,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 searchProperties.Line = (uint) textRange.StartRow;
                 searchProperties.Column = (uint) textRange.StartColumn;
                 searchProperties.Recursive = bRecursive;
-                AdaptModule.SearchSymbolsByDataType(this._moduleClient, searchProperties, blockUrl, dataType, out bufAddress);
+                AdaptModule.SearchSymbolsByDataType(this._moduleClient, searchProperties, blockUrl, dataType, out symbols);
             }
             catch (GeneralException exception)
             {
@@ -674,12 +674,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "SearchSymbolByDataType", exception, new string[] { "Url: ", blockUrl, "; DataType: ", dataType });
             }
-            return bufAddress;
+            return symbols;
         }
 
         public SymbolInfo[] SearchSymbolBySymbolTypes(TextPos textRange, SymbolType type, SymbolSearchMethod method, string blockUrl, bool bRecursive)
         {
-            SymbolInfo[] bufAddress = null;
+            SymbolInfo[] symbols = null;
             try
             {
                 SearchPropertiesLimited searchProperties = new SearchPropertiesLimited();
@@ -691,7 +691,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 searchProperties.Types = type;
                 // The type is set in the properties and is also passed as its own argument. Both
                 // are given the same value.
-                AdaptModule.SearchSymbolsBySymbolTypes(this._moduleClient, searchProperties, blockUrl, type, out bufAddress);
+                AdaptModule.SearchSymbolsBySymbolTypes(this._moduleClient, searchProperties, blockUrl, type, out symbols);
             }
             catch (GeneralException exception)
             {
@@ -701,12 +701,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "SearchSymbolBySymbolTypes", exception, new string[] { "Url: ", blockUrl, "; DataType: ", type.ToString() });
             }
-            return bufAddress;
+            return symbols;
         }
 
         public SymbolInfo[] SearchSymbolsByRegularExpression(TextPos textRange, string regExp, SymbolSearchMethod method, string blockUrl, bool bRecursive)
         {
-            SymbolInfo[] bufAddress = null;
+            SymbolInfo[] symbols = null;
             try
             {
                 SearchPropertiesLimited searchProperties = new SearchPropertiesLimited();
@@ -715,7 +715,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 searchProperties.Line = (uint) textRange.StartRow;
                 searchProperties.Column = (uint) textRange.StartColumn;
                 searchProperties.Recursive = bRecursive;
-                AdaptModule.SearchSymbolsByRegularExpression(this._moduleClient, searchProperties, blockUrl, regExp, out bufAddress);
+                AdaptModule.SearchSymbolsByRegularExpression(this._moduleClient, searchProperties, blockUrl, regExp, out symbols);
             }
             catch (GeneralException exception)
             {
@@ -725,12 +725,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "SearchSymbolsByRegularExpression", exception, new string[] { "Url: ", blockUrl, "; RegExp: ", regExp });
             }
-            return bufAddress;
+            return symbols;
         }
 
         public SymbolInfo[] SearchSymbolsByDataTypeAndRegularExpression(TextPos textRange, string dataType, string regExp, SymbolSearchMethod method, string blockUrl, bool bRecursive)
         {
-            SymbolInfo[] bufAddress = null;
+            SymbolInfo[] symbols = null;
             try
             {
                 SearchPropertiesLimited searchProperties = new SearchPropertiesLimited();
@@ -739,7 +739,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 searchProperties.Line = (uint) textRange.StartRow;
                 searchProperties.Column = (uint) textRange.StartColumn;
                 searchProperties.Recursive = bRecursive;
-                AdaptModule.SearchSymbolsByDataTypeAndRegExp(this._moduleClient, searchProperties, blockUrl, dataType, regExp, out bufAddress);
+                AdaptModule.SearchSymbolsByDataTypeAndRegExp(this._moduleClient, searchProperties, blockUrl, dataType, regExp, out symbols);
             }
             catch (GeneralException exception)
             {
@@ -749,7 +749,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "SearchSymbolsByDataTypeAndRegularExpression", exception, new string[] { "Url: ", blockUrl, "; DataType: ", dataType, "; RegExp: ", regExp });
             }
-            return bufAddress;
+            return symbols;
         }
 
         public SymbolData GetSymbolProperties(string Url)
@@ -772,10 +772,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
         public SymbolInfo[] GetRecordComponents(string Url)
         {
-            SymbolInfo[] bufAddress = null;
+            SymbolInfo[] components = null;
             try
             {
-                AdaptModule.ModuleGetRecordComponents(this._moduleClient, Url, out bufAddress);
+                AdaptModule.ModuleGetRecordComponents(this._moduleClient, Url, out components);
             }
             catch (GeneralException exception)
             {
@@ -785,7 +785,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "GetRecordComponents", exception, new string[] { "Url: ", Url });
             }
-            return bufAddress;
+            return components;
         }
 
         /// <summary>
