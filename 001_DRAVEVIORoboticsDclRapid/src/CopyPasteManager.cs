@@ -30,7 +30,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// Only one copy is tracked at a time; any new Copy replaces it, and any failure in this
 		/// class sets it back to null.
 		/// </summary>
-		private static CopyID _copier;
+		private static CopyID _latestCopy;
 
 		/// <summary>
 		/// Copies a block of text from one module into the buffer.
@@ -50,7 +50,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				module.CopyToBuffer(range);
 				// The timestamp is local time as round-trip text with fractions of a second, so two
 				// copies by the same copier in the same second still produce different CopyIDs.
-				_copier = new CopyID(copierID, DateTime.Now.ToString("o"));
+				_latestCopy = new CopyID(copierID, DateTime.Now.ToString("o"));
 			}
 			catch (GeneralException gex) 
 			{
@@ -64,7 +64,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			}
 			// After a caught failure this returns null unless the exception helpers throw, so
 			// callers must handle a null CopyID.
-			return _copier;
+			return _latestCopy;
 		}
 
 		/// <summary>
@@ -79,7 +79,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		{
 			try 
 			{
-				if (_copier == null)
+				if (_latestCopy == null)
 				{
 					throw new InvalidOperationException(" Nothing has been copied to the buffer! "); 
 				}
@@ -133,7 +133,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				CopyID copyID = ID as CopyID;
 				// Both the copier and the copy time must match, so an ID from an earlier copy is
 				// rejected even for the same copier.
-				return (_copier != null && _copier.ID.Equals(copyID.ID) && _copier.LatestCopyTime == copyID.LatestCopyTime);
+				return (_latestCopy != null && _latestCopy.ID.Equals(copyID.ID) && _latestCopy.LatestCopyTime == copyID.LatestCopyTime);
 			}
 			catch (GeneralException gex) 
 			{
@@ -152,7 +152,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 		static private void ResetBuffer()
 		{
-			_copier = null;
+			_latestCopy = null;
 		}
 	}
 } //namespace DRAVEVIO.Robotics.Dcl.Rapid
