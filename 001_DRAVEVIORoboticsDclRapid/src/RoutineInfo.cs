@@ -18,7 +18,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// <param name="name">The name of the routine.</param>
 		/// <param name="moduleInfo">The module information.</param>
         public RoutineInfo(string name, ModuleInfo moduleInfo)
-            : base(name, moduleInfo.Url + '/'.ToString() + name)
+            : base(name, moduleInfo.Url + "/" + name)
 		{
             _moduleInfo = moduleInfo;
             // This constructor always marks the routine with the generic Routine type;
@@ -34,7 +34,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// <param name="symbolType">RAPID symbol type (for ex SymbolType.Routine, SymbolType.Procedure,...).</param>
 		/// <seealso cref="Rapid.SymbolType" />
         public RoutineInfo(string name, ModuleInfo moduleInfo, SymbolType symbolType)
-            : base(name, moduleInfo.Url + '/'.ToString() + name)
+            : base(name, moduleInfo.Url + "/" + name)
         {
             _moduleInfo = moduleInfo;
             _routineType = symbolType;
