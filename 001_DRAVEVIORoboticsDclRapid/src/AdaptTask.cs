@@ -589,7 +589,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     #region Program pointer and execution
 
     internal static void GetPCPPosition(int taskClient, out int stRow, out int stCol, out int endRow, out int endCol,
-                                        out string moduleUrl, out string routineUrl, out RobExecutionType executionType,
+                                        out string moduleName, out string routineName, out RobExecutionType executionType,
                                         out uint id)
     {
       uint res = 0, tick = 0;
@@ -612,16 +612,15 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         if (pRoutine != IntPtr.Zero) Adapt.FreeString(pRoutine);
       }
       ThrowOnError(taskClient, res, "GetPCPPosition", AllowedProgramPointerCodes);
-      // Despite the names the strings are the bare module and routine names.
       stRow = sr; stCol = sc; endRow = er; endCol = ec;
-      moduleUrl = module;
-      routineUrl = routine;
+      moduleName = module;
+      routineName = routine;
       executionType = (RobExecutionType)type;
       id = tick;
     }
 
     internal static void GetMotionPointer(int taskClient, out int stRow, out int stCol, out int endRow, out int endCol,
-                                          out string moduleUrl, out string routineUrl, out uint id)
+                                          out string moduleName, out string routineName, out uint id)
     {
       uint res = 0, tick = 0;
       int sr = 0, sc = 0, er = 0, ec = 0;
@@ -644,8 +643,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
       }
       ThrowOnError(taskClient, res, "GetMotionPointer", AllowedMotionPointerCodes);
       stRow = sr; stCol = sc; endRow = er; endCol = ec;
-      moduleUrl = module;
-      routineUrl = routine;
+      moduleName = module;
+      routineName = routine;
       id = tick;
     }
 

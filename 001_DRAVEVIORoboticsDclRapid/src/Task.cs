@@ -588,15 +588,15 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 ProgramPointer program = null;
                 try
                 {
-                    string moduleUrl, routineUrl;
+                    string moduleName, routineName;
                     int stRow, stCol, endRow, endCol;
                     uint id;
                     RobExecutionType executionType;
 
-                    AdaptTask.GetPCPPosition(_taskClient, out stRow, out stCol, out endRow, out endCol, out moduleUrl, out routineUrl, out executionType, out id);
-                    ModuleInfo module = new ModuleInfo(moduleUrl, _taskInfo);
+                    AdaptTask.GetPCPPosition(_taskClient, out stRow, out stCol, out endRow, out endCol, out moduleName, out routineName, out executionType, out id);
+                    ModuleInfo module = new ModuleInfo(moduleName, _taskInfo);
                     TextPos textPos = new TextPos(module, stRow, stCol, endRow, endCol);
-                    RoutineInfo routine = new RoutineInfo(routineUrl, module, SymbolType.Procedure);
+                    RoutineInfo routine = new RoutineInfo(routineName, module, SymbolType.Procedure);
                     program = new ProgramPointer(textPos, routine, id, executionType);
                 }
                 catch (GeneralException ex)
@@ -626,14 +626,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 MotionPointer motion = null;
                 try
                 {
-                    string moduleUrl, routineUrl;
+                    string moduleName, routineName;
                     int stRow, stCol, endRow, endCol;
                     uint id;
 
-                    AdaptTask.GetMotionPointer(_taskClient, out stRow, out stCol, out endRow, out endCol, out moduleUrl, out routineUrl, out id);
-                    ModuleInfo module = new ModuleInfo(moduleUrl, _taskInfo);
+                    AdaptTask.GetMotionPointer(_taskClient, out stRow, out stCol, out endRow, out endCol, out moduleName, out routineName, out id);
+                    ModuleInfo module = new ModuleInfo(moduleName, _taskInfo);
                     TextPos textPos = new TextPos(module, stRow, stCol, endRow, endCol);
-                    RoutineInfo routine = new RoutineInfo(routineUrl, module, SymbolType.Procedure);
+                    RoutineInfo routine = new RoutineInfo(routineName, module, SymbolType.Procedure);
                     motion = new MotionPointer(textPos, routine, id);
                 }
                 catch (GeneralException ex)
