@@ -1568,7 +1568,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             try
             {
                 // The lookup result is not used. Only whether the lookup throws matters.
-                RobSymbolDynamic robSymbolDynamic = GetRobSymbolDynamic(url);
+                GetRobSymbolDynamic(url);
                 exist = true;
             }
             catch (GeneralException ge)
@@ -2045,10 +2045,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <seealso cref="SearchMethod"/>
         public int SearchSymbolsNOfItems(SearchPropertiesLimited properties, string dataType, string blockUrl)
         {
-            int symbolInfo = 0;
+            int numberOfItems = 0;
             try
             {
-                symbolInfo = SearchSymbolsNOfItems(properties, dataType, blockUrl, string.Empty);
+                numberOfItems = SearchSymbolsNOfItems(properties, dataType, blockUrl, string.Empty);
             }
             catch (GeneralException e)
             {
@@ -2058,7 +2058,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "SearchSymbolsNOfItems", e);
             }
-            return symbolInfo;
+            return numberOfItems;
         }
         
 
@@ -2079,10 +2079,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <seealso cref="SearchMethod"/>
         public int SearchSymbolsNOfItems(SearchPropertiesLimited properties, string dataType, string blockUrl, string regExp)
         {
-            int symbolInfo = 0;
+            int numberOfItems = 0;
             try
             {               
-                symbolInfo = SearchSymbolsNOfItems(properties, dataType, blockUrl, regExp, SymbolSearchBlockType.All);
+                numberOfItems = SearchSymbolsNOfItems(properties, dataType, blockUrl, regExp, SymbolSearchBlockType.All);
             }
             catch (GeneralException e)
             {
@@ -2092,7 +2092,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException(this, "SearchSymbolsNOfItems", e);
             }
-            return symbolInfo;
+            return numberOfItems;
         }
 
         /// <summary>
