@@ -1422,14 +1422,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     // Only payloads that begin with this prefix and contain WaitEntered or
                     // WaitLeft reach the handlers. WaitEntered is tested first, so a payload
                     // holding both counts as WaitEntered.
-                    String strRefPattern1 = "-HdTREvent ";
+                    String eventPrefix = "-HdTREvent ";
 					data = eventMsg.Data;
 					if (null != data)
 					{
-		                if (data.StartsWith(strRefPattern1))
+		                if (data.StartsWith(eventPrefix))
 		                {
-				            HoldToRunEvent evt;
-                            evt = HoldToRunEvent.Unknown;
+				            HoldToRunEvent evt = HoldToRunEvent.Unknown;
 		                    if (data.IndexOf("WaitEntered") >= 0) 
 		                    {
 				                evt = HoldToRunEvent.WaitEntered;
@@ -1440,7 +1439,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		                    }
                             if (evt != HoldToRunEvent.Unknown)
                             {
-                                HoldToRunArgs ptr = new HoldToRunArgs(evt, eventMsg.Time);
+                                HoldToRunArgs args = new HoldToRunArgs(evt, eventMsg.Time);
                                 Delegate[] list = null;
                                 lock (_lockHoldToRunHandler)
                                 {
@@ -1456,7 +1455,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                         HoldToRunChangeHandler h = (HoldToRunChangeHandler)f;
                                         try
                                         {
-                                            h(null, ptr);
+                                            h(null, args);
                                         }
                                         catch (Exception ex)
                                         {
