@@ -2377,8 +2377,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 							for (int i = 0; i < taskChildren.Count; i++)
                             {
                                 RobObjectInfo roi = (RobObjectInfo)taskChildren[i];
-                                RobObjectInfoType t = roi.Type;
-                                switch (t)
+                                switch (roi.Type)
                                 {
                                     case RobObjectInfoType.RobObjInfoTypeTask:
                                     case RobObjectInfoType.RobObjInfoTypeTaskCollection:
@@ -2458,7 +2457,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		#region static methods
         internal static string AdjustBlockUrl(string blockUrl)
         {
-            string tmpUrl = blockUrl;
+            string adjustedUrl = blockUrl;
             try
             {
                 // Full controller URLs are trimmed to start at "RAPID". Relative URLs pass through
@@ -2470,7 +2469,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                     int idx = blockUrl.IndexOf("RAPID");
                     if (idx != -1)
                     {
-                        tmpUrl = blockUrl.Substring(idx);
+                        adjustedUrl = blockUrl.Substring(idx);
                     }
                 }
             }
@@ -2478,7 +2477,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             {
                 ExceptionHelp.GenerateException("Rapid", "AdjustBlockUrl", e);
             }
-            return tmpUrl;
+            return adjustedUrl;
         }
 
         /// <summary>
@@ -2666,13 +2665,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 }
                 else
                 {
-                    Rapid rap;
                     // A temporary Rapid instance is created and disposed for the lookup. If it is
                     // the only live instance, this sets up and then tears down the shared static
                     // state.
-                    using (rap = new DRAVEVIO.Robotics.Dcl.Rapid.Rapid())
+                    using (Rapid rapid = new DRAVEVIO.Robotics.Dcl.Rapid.Rapid())
                     {
-                        rsd = rap.GetRobSymbolDynamic(datatypeUrl);
+                        rsd = rapid.GetRobSymbolDynamic(datatypeUrl);
                     }
                     if (rsd != null)
                     {
