@@ -724,17 +724,17 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // NumberOfExecutingTasks is 1.
                 if (eventMsg.Data != string.Empty)                                
                 {
-                    string[] result = eventMsg.Data.Split(new char[] {';'}) ;
+                    string[] entries = eventMsg.Data.Split(new char[] {';'}) ;
                     int iCommaPos = 0;
                     int numberOfExecutingTasks = 0;
                     int iLength = 0;
                     if (eventMsg.Data.EndsWith(";"))
                     {
-                        iLength = result.Length - 1;
+                        iLength = entries.Length - 1;
                     }
                     else
                     {
-                        iLength = result.Length;
+                        iLength = entries.Length;
                     }
                     
                     TaskExecutionState[] taskArray = new TaskExecutionState[iLength];
@@ -746,12 +746,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         // Entries shorter than three characters, or with no comma after the first
                         // character, keep an empty name and the Stopped state. Only the single
                         // character after the comma is read as the state code.
-                        if (result[i].Length >= 3)
+                        if (entries[i].Length >= 3)
                         {
-                            iCommaPos = result[i].IndexOf(',');
+                            iCommaPos = entries[i].IndexOf(',');
                             if (iCommaPos > 0 )
                             {
-                                switch (result[i][iCommaPos+1])
+                                switch (entries[i][iCommaPos+1])
                                 {
                                     case '0':
                                         taskState.State = ExecutionState.UnInitiated;
@@ -770,12 +770,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                                         break;
                                     default:
                                         taskState.State = ExecutionState.Stopped;
-                                        NetTrace.Write("[Dcl.Rapid] Invalid execution state: '{0}'\n",result[i][iCommaPos+1]);
+                                        NetTrace.Write("[Dcl.Rapid] Invalid execution state: '{0}'\n",entries[i][iCommaPos+1]);
                                         break;
                                 }
                                 // The name is everything before the first comma, so a name cannot
                                 // itself contain a comma.
-                                stTaskName = result[i].Substring(0,iCommaPos);
+                                stTaskName = entries[i].Substring(0,iCommaPos);
                             }
                         }
                         taskState.Name = stTaskName;
