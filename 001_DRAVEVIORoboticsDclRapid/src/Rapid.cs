@@ -2488,7 +2488,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         {
             try
             {
-                int slevel = 0;
+                int slashCount = 0;
                 int pos = Url.IndexOf('/', 0);
                 if (0 != pos) // ^ "/../
                 {
@@ -2498,11 +2498,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 {
                     do // found the root -> count '/'
                     {
-                        slevel++;
+                        slashCount++;
                         pos = Url.IndexOf('/', pos + 1);
                     }
                     while (pos != -1);
-                    return (slevel == level);
+                    return (slashCount == level);
                 }
             }
             catch (Exception e)
@@ -2524,12 +2524,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 // The count starts at -1, so a URL with no '/' is level 0. Example:
                 // "T_ROB1/Module1" is level 1. Any URL that contains the controller URL is
                 // rejected as not relative.
-                int slevel = -1;
+                int slashCount = -1;
                 int pos = -1;
                 {
                     do // found the root -> count '/'
                     {
-                        slevel++;
+                        slashCount++;
                         pos = Url.IndexOf('/', pos + 1);
                         if ((Url.IndexOf(ControllerUrl)) > -1)
                         {
@@ -2537,7 +2537,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                         }
                     }
                     while (pos != -1);
-                    return (slevel == level);
+                    return (slashCount == level);
                 }
             }
             catch (Exception e)
