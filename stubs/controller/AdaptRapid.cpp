@@ -37,10 +37,6 @@ bool IntAfter(const std::string& data, const std::string& marker, int32_t& value
   return true;
 }
 
-uint32_t Malformed(int32_t client, const std::string& data) {
-  return Fail(client, RET_MODULE_ERROR, "malformed event data: " + data);
-}
-
 // prop1..prop10 by symbol kind: modules (system, encoded, noview, nostepin, viewonly, readonly,
 // -, -, changed), parameters (mode, required, -, dimension, argument, alternative), data (local,
 // storage, number of dims), routines and types (local, storage).

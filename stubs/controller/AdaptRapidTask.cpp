@@ -442,10 +442,6 @@ bool UnpackPosition(const std::string& d, int32_t* sr, int32_t* sc, int32_t* er,
   return true;
 }
 
-uint32_t Malformed(int32_t client, const std::string& data) {
-  return Fail(client, RET_MODULE_ERROR, "malformed event data: " + data);
-}
-
 uint32_t PointerOut(int32_t client, Task& t, const Pointer& p, int32_t* sr, int32_t* sc, int32_t* er, int32_t* ec,
                     char16_t** module, char16_t** routine, uint32_t* tick) {
   if (!p.present) return Fail(client, RET_NO_POINTER, "no pointer in task " + t.name);

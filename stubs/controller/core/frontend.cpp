@@ -79,4 +79,8 @@ void FreeSymbolPropertiesBlock(SymbolProperties* p) {
   FreeBlock(p);
 }
 
+uint32_t Malformed(int32_t client, const std::string& data) {
+  return Fail(client, RET_MODULE_ERROR, "malformed event data: " + data);
+}
+
 }  // namespace rc

@@ -37,5 +37,7 @@ void FreeSymbolObjectArray(SymbolObject* p, int32_t count);
 // The properties of one symbol, freed with FreeSymbolPropertiesBlock.
 SymbolProperties* NewSymbolProperties(const rapid::Symbol& s);
 void FreeSymbolPropertiesBlock(SymbolProperties* p);
+// Event data that cannot be unpacked: RET_MODULE_ERROR, recorded for client.
+uint32_t Malformed(int32_t client, const std::string& data);
 
 }  // namespace rc
